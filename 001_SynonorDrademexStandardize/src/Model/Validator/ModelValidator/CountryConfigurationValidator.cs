@@ -1,0 +1,40 @@
+using Synonor.Drademex.Standardize.Model.Validator;
+using System;
+
+namespace Synonor.Drademex.Standardize.Model.Validator.ModelValidator
+{
+    /// <summary>
+    /// Validator class for <see cref="CountryConfiguration"/>
+    /// </summary>
+    internal class CountryConfigurationValidator : BaseValidator<CountryConfiguration>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CountryConfigurationValidator"/> class.
+        /// </summary>
+        public CountryConfigurationValidator(Context context) : base(context)
+        {
+        }
+
+        /// <summary>
+        /// Validate instance of <see cref="CountryConfiguration"/>.
+        /// </summary>
+        /// <param name="value"><see cref="CountryConfiguration"/> to be validated.</param>   
+        /// <exception cref="ArgumentNullException">Throws if <paramref name ="value"/> value is null.</exception>
+        /// <exception cref="ValidationException">Throws if validation error occurs regarding the specified value.</exception>    
+        public override void Validate(CountryConfiguration value)
+        {
+            // Rejects null before the property checks, then throws once with every property error
+            // found.
+            if (value == null)
+            {
+                throw new ArgumentNullException(nameof(value));
+            }
+
+            var validationResult = ValidateProperty(value);
+            if (validationResult.HasError)
+            {
+                throw new ValidationException(validationResult);
+            }
+        }
+    }
+}
