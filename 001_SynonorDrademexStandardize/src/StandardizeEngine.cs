@@ -123,7 +123,7 @@ namespace Synonor.Drademex.Standardize
                 else
                 {
                     CountryBindingNode countryNode = _context.CountryBinding.Find(ConfigurationKey.CreateKeyForCountry(countryCode));
-                    Configuration configuration = null;
+                    Model.Configuration configuration = null;
                     if (countryNode != null)
                     {
                         configuration = _context.LoadConfiguration(countryNode.GetPath());

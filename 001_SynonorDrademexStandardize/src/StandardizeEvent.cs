@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Synonor.Drademex.Standardize.Dal;
 using Synonor.Drademex.Standardize.Model;
+using Synonor.Drademex.Standardize.Standardization;
 
 
 namespace Synonor.Drademex.Standardize

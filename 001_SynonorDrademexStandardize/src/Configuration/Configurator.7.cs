@@ -412,7 +412,7 @@ namespace Synonor.Drademex.Standardize.Configuration
 		/// Throws a ValidationException listing each pattern item name not found among the
 		/// contributors. Other object types are only logged, not rejected.
 		/// </summary>
-		private static void ValidateAgainstContributors(object component, List<string> contributors)
+		private void ValidateAgainstContributors(object component, List<string> contributors)
 		{
 			Type type = component.GetType();
 			if (type == typeof(Manipulation) || type == typeof(Transformation))

@@ -321,7 +321,7 @@ namespace Synonor.Drademex.Standardize.Licensing
         /// Runs the native Shutdown and then DeInitializeAPI exactly once per instance, then always
         /// passes the call on to the base class so the library itself can be released.
         /// </summary>
-        protected void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (!_isDisposed)
             {

@@ -104,6 +104,7 @@ namespace Synonor.Drademex.Standardize.Model
         /// <summary>
         /// The internal configuration level.
         /// </summary>
+        [NonSerialized]
         private readonly Type _configurationLevel;
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Synonor.Drademex.Standardize.Model
                 foreach (var node in _countryBindingNodes.Values)
                 {
                     Type type;
-                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, configurationType: out type))
+                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, type: out type))
                     {
                         if (type == typeof (CountryConfiguration))
                         {
@@ -75,7 +75,7 @@ namespace Synonor.Drademex.Standardize.Model
                 foreach (var node in _countryBindingNodes.Values)
                 {
                     Type type;
-                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, configurationType: out type))
+                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, type: out type))
                     {
                         if (type == typeof (LanguageConfiguration))
                         {
@@ -155,7 +155,7 @@ namespace Synonor.Drademex.Standardize.Model
             var list = new List<CountryBindingNode>();
 
             Type type;
-            if (ConfigurationKey.TryResolveKeyType(key: countryBindingNode.Key, configurationType: out type))
+            if (ConfigurationKey.TryResolveKeyType(key: countryBindingNode.Key, type: out type))
             {
                 if (type == typeof (CountryConfiguration))
                 {

@@ -66,7 +66,7 @@ namespace Synonor.Drademex.Standardize.Model
                 foreach (var node in _children)
                 {
                     Type type;
-                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, configurationType: out type))
+                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, type: out type))
                     {
                         if (type == typeof (CountryConfiguration))
                         {
@@ -87,7 +87,7 @@ namespace Synonor.Drademex.Standardize.Model
                 foreach (var node in _children)
                 {
                     Type type;
-                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, configurationType: out type))
+                    if (ConfigurationKey.TryResolveKeyType(key: node.Key, type: out type))
                     {
                         if (type == typeof (LanguageConfiguration))
                         {
@@ -105,7 +105,7 @@ namespace Synonor.Drademex.Standardize.Model
         [Required]
         public string Name
         {
-            get { return ConfigurationKey.ConvertToName(configKey: _key); }
+            get { return ConfigurationKey.ConvertToName(configurationKey: _key); }
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Synonor.Drademex.Standardize.Model
         [Required]
         public override string Key
         {
-            get { return ConfigurationKey.CreateKeyForCountry(name: Name); }
+            get { return ConfigurationKey.CreateKeyForCountry(countryName: Name); }
         }
 
         public override Type Level

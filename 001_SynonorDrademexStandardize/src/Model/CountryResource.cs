@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Synonor.Drademex.Standardize.Utilities;
 
 namespace Synonor.Drademex.Standardize.Model
 {

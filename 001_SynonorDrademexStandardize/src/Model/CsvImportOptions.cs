@@ -52,7 +52,7 @@ namespace Synonor.Drademex.Standardize.Model
         {
             // An unset value becomes false, since Convert.ToBoolean(null) returns false.
             get { return Convert.ToBoolean(GetSetting("HasHeader"), CultureInfo.InvariantCulture); }
-            set { AddSetting(key: "HasHeader", value: value); }
+            set { AddSetting(name: "HasHeader", value: value); }
         }
 
         /// <summary>

@@ -25,14 +25,16 @@ namespace Synonor.Drademex.Standardize.Model
 	public enum ClassificationType
 	{
 		Gazetteer,
-		TokenRecognition
+		TokenRecognition,
+		Hint
 	}
 
 	[Serializable]
 	public enum IdentificationType
 	{
 		Lookup,
-		Regex
+		Regex,
+		Abbreviation
 	}
 
 	public enum CountryFormat
@@ -84,7 +86,9 @@ namespace Synonor.Drademex.Standardize.Model
 		/// The impact is applied by subtracting from the confidence, rather than as a fixed
 		/// integer.
 		/// </summary>
-		MinusConfidence
+		MinusConfidence,
+
+		Influenced
 	}
 
 	public enum PatternMetaCharacter

@@ -103,5 +103,10 @@ namespace Synonor.Drademex.Standardize.Model
             // A name mapped to an empty list counts as not existing; a null list here would throw.
             return isLookupsExist && lookups.Any();
         }
+
+        public IDictionary<string, IEnumerable<TokenLookup>> LoadLookupDictionary(string lookupTokenName)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }

@@ -4,6 +4,7 @@ namespace Synonor.Drademex.Standardize.Normalization
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Linq;
 
     using Synonor.Drademex.Standardize.Properties;
@@ -344,7 +345,7 @@ namespace Synonor.Drademex.Standardize.Normalization
             TransformationValue value,
             out string normalizedValue)
         {
-            // Only the three states below produce a value; any other state gives an empty string
+            // Only the states below produce a value; any other state gives an empty string
             // and false.
             switch (operation)
             {
@@ -355,7 +356,14 @@ namespace Synonor.Drademex.Standardize.Normalization
                     normalizedValue = value.Value.StandardAbbreviation;
                     break;
                 case NormalizationState.StandardSpelling:
+                case NormalizationState.FULL:
                     normalizedValue = value.Value.StandardSpelling;
+                    break;
+                case NormalizationState.CASE_ADJUSTED_FULL:
+                    normalizedValue = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(value.Value.StandardSpelling.ToLowerInvariant());
+                    break;
+                case NormalizationState.PRECASED:
+                    normalizedValue = value.Value.Value;
                     break;
                 default:
                     normalizedValue = string.Empty;

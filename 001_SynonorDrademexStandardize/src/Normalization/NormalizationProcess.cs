@@ -92,15 +92,25 @@ namespace Synonor.Drademex.Standardize.Normalization
 		  string normalizationElement,
 		  params NormalizationOperation[] operations)
 		{
-			if (String.IsNullOrEmpty(normalizationElement))
-			{
-				throw new ArgumentNullException("normalizationElement", "Normalization element cannot be null or empty.");
-			}
 			if (operations == null)
 			{
 				throw new ArgumentNullException("operations", "Normalization operations cannot be null.");
 			}
 
+			// Get the appropriate list of normalization objects using a Func<TSource,TResult> lambda expression: NormalizationState has the building blocks to program logic
+			Normalize(standardizeResult, normalizationElement, operations.Select(t => ConvertToNormalizationState(t)).ToArray());
+		}
+
+		public void Normalize(
+		  StandardizeResult standardizeResult,
+		  string normalizationElement,
+		  NormalizationState[] normalizationStatesToProcess)
+		{
+			if (String.IsNullOrEmpty(normalizationElement))
+			{
+				throw new ArgumentNullException("normalizationElement", "Normalization element cannot be null or empty.");
+			}
+			var operations = normalizationStatesToProcess;
 			// Rejects repeats such as (StandardSpelling, StandardSpelling); Distinct count 1
 			// against length 2 throws.
 			if (!operations.Length.Equals(operations.Distinct().Count()))
@@ -129,9 +139,6 @@ namespace Synonor.Drademex.Standardize.Normalization
 
 			// Normalization state
 			_logHelper.AppendTaskHeader("[ Pre-Normalize ]");
-
-			// Get the appropriate list of normalization objects using a Func<TSource,TResult> lambda expression: NormalizationState has the building blocks to program logic
-			var normalizationStatesToProcess = operations.Select(t => ConvertToNormalizationState(t)).ToArray();				
 
 			var appliedNormalizationStates = new List<NormalizationState>();
 			foreach (ClassifiedLineItem classifiedItemToTransform in entitiesToTransform)

@@ -5,7 +5,6 @@ namespace Synonor.Drademex.Standardize.Standardization
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Text;
-    using Synonor.Drademex.Standardize.Event;
     using Synonor.Drademex.Standardize.Normalization;
 
     /// <summary>

@@ -127,7 +127,7 @@ namespace Synonor.Drademex.Standardize.Standardization
                 }
 
                 var probabilities = grouping[i].GroupBy(e => e.ProbabilityType)
-                    .ToDictionary(e => e.Key, g => g.Sum(p => p.Probability));
+                    .ToDictionary(e => e.Key, g => (double)g.Sum(p => p.Probability));
                 lineProbabilities.Add(probabilities);
             }
 
@@ -206,7 +206,7 @@ namespace Synonor.Drademex.Standardize.Standardization
                 // applied. For example, PostcodePrefix 10 and PostcodePatterns 10 become Postcode
                 // 20.
                 probabilities = grouping[i].GroupBy(e => SetCountryProcess.CountryProbabilityTypeToClassificationMapping[e.ProbabilityType])
-                    .ToDictionary(e => e.Key, g => g.Sum(p => p.Probability));
+                    .ToDictionary(e => e.Key, g => (double)g.Sum(p => p.Probability));
                 lineProbabilities.Add(probabilities);
             }
 

@@ -1,12 +1,10 @@
 using Synonor.Drademex.Standardize.Model;
-using Synonor.Drademex.Standardize.Resource;
-using Synonor.Drademex.Standardize.Util;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using _Token = Synonor.Drademex.Standardize.Model.Token;
+using _Token = Synonor.Drademex.Standardize.Standardization.Token;
 
 namespace Synonor.Drademex.Standardize.Standardization
 {

@@ -40,6 +40,11 @@ namespace Synonor.Drademex.Standardize.Standardization
 		void Normalize(string normalizationElement, params NormalizationOperation[] normalizationOperations);
 
 		/// <summary>
+		/// Brings one element to the given state.
+		/// </summary>
+		void Normalize(string normalizationElement, NormalizationState normalizationState);
+
+		/// <summary>
 		/// The parameterless overload derives the best fit without naming a gazetteer element.
 		/// </summary>
 		void DeriveGazetteerBestFit();

@@ -134,7 +134,7 @@ namespace Synonor.Drademex.Standardize.Standardization
         {
             foreach (var terminatingClassification in TerminatingClassifications)
             {
-                var probability = lineCalculation.GetLineProbability(line.LineNumber, terminatingClassification);
+                var probability = lineCalculation.GetLineProbability((int)line.LineNumber, terminatingClassification);
                 // Strictly above 30; exactly 30 does not terminate.
                 if (probability.HasValue && probability > 30)
                 {
@@ -152,7 +152,7 @@ namespace Synonor.Drademex.Standardize.Standardization
             {
                 foreach (var contributor in contributors)
                 {
-                    var probability = lineCalculation.GetLineProbability(line.LineNumber, contributor);
+                    var probability = lineCalculation.GetLineProbability((int)line.LineNumber, contributor);
                     if (probability.HasValue && probability >= 60)
                     {
                         return true;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Synonor.Drademex.Standardize.LegacyInterface;
 using Synonor.Drademex.Standardize.Model;
 using Synonor.Drademex.Standardize.Normalization;
 using log4net;

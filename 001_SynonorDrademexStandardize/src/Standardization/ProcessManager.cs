@@ -63,22 +63,22 @@ namespace Synonor.Drademex.Standardize.Standardization
                 bool isLicenseAvailable = transaction.IsLicenseAvailable(countryIsoCode);
                 // When either check fails, a second, generic event is raised on top of the
                 // specific ones, so a missing config and a missing licence still give only one
-                // NotAllTokensRecognised.
+                // NotAllLinesCouldBeClassified.
                 bool isEventRaised = !isCountryConfigAvailable || !isLicenseAvailable;
 
                 if (!isCountryConfigAvailable)
                 {
-                    RaiseEvent(nonContextResource, workInProgress, transactionInput, (uint)ResultEvent.StandardizeCountryFormatLibraryNotFound, this);
+                    RaiseEvent(nonContextResource, workInProgress, transactionInput, (uint)Event.CountryNotSupportedByConfig, this);
                 }
 
                 if (!isLicenseAvailable)
                 {
-                    RaiseEvent(nonContextResource, workInProgress, transactionInput, (uint)ResultEvent.CountryNotAvailableForLicenseKey, this);
+                    RaiseEvent(nonContextResource, workInProgress, transactionInput, (uint)Event.CountryNotSupportedByLicense, this);
                 }
 
                 if (isEventRaised)
                 {
-                    RaiseEvent(nonContextResource, workInProgress, transactionInput, (uint)ResultEvent.NotAllTokensRecognised, this);
+                    RaiseEvent(nonContextResource, workInProgress, transactionInput, (uint)Event.NotAllLinesCouldBeClassified, this);
                 }
             }
 

@@ -110,6 +110,16 @@ namespace Synonor.Drademex.Standardize.Standardization
     }
 
     /// <summary>
+    /// Normalize all classified and atomic items of the element to the given state
+    /// </summary>
+    /// <param name="normalizationElement">Element that will be normalize</param>
+    /// <param name="normalizationState">The state to bring the element to <see cref="NormalizationState"/></param>
+    public void Normalize(string normalizationElement, NormalizationState normalizationState)
+    {
+      _normalizationProcess.Normalize(this, normalizationElement, new[] { normalizationState });
+    }
+
+    /// <summary>
     /// Drives the gazetteers using BestFit into a classification
     /// </summary>
     public void DeriveGazetteerBestFit()

@@ -225,6 +225,15 @@ namespace Synonor.Drademex.Standardize.Standardization
         }
 
         /// <summary>
+        /// Forces a country from supplied account record, given as an ISO 3166 alpha-3 code.
+        /// </summary>
+        /// <param name="countryCode">ISO 3166 country code</param>
+        public void SetIso3166(string countryCode)
+        {
+            SetIso3166(countryCode, CountryInputFormat.Iso3);
+        }
+
+        /// <summary>
         /// Forces a country from supplied account record.
         /// </summary>
         /// <param name="countryCode">ISO 3166 country code</param>

@@ -41,6 +41,22 @@ namespace Synonor.Drademex.Standardize.Standardization
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="Token"/> class with no probability and no event.
+        /// </summary>
+        public Token(string name, string patternValue, string content, Model.TokenPosition tokenPosition, int currentPosition)
+            : this(name, patternValue, content, tokenPosition, currentPosition, 0, Event.None)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Token"/> class with no probability and no event.
+        /// </summary>
+        public Token(string name, string patternValue, string content, Model.TokenPosition tokenPosition, Model.TokenPosition partialTokenPosition, int currentPosition, int characterPosition)
+            : this(name, patternValue, content, tokenPosition, partialTokenPosition, currentPosition, characterPosition, 0, Event.None)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="Token"/> class.
         /// </summary>
         /// <param name="name">Name.</param>

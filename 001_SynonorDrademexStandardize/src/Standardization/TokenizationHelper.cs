@@ -3,7 +3,6 @@ namespace Synonor.Drademex.Standardize.Standardization
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common;
     using log4net;
     using Model;
 

@@ -1,4 +1,4 @@
-namespace Synonor.Drademex.Standardize.Standardization
+namespace Synonor.Drademex.Standardize
 {
 	/// <summary>
 	/// How strongly the user steered a line's classification; final-classification events exist for

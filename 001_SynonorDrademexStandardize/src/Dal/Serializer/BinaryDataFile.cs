@@ -42,6 +42,7 @@ namespace Synonor.Drademex.Standardize.Dal.Serializer {
         /// <summary>
         /// The unencrypted serialized data stream.
         /// </summary>
+        [NonSerialized]
         private MemoryStream _dataStream;
 
         #endregion

@@ -48,7 +48,7 @@ namespace Synonor.Drademex.Standardize.Model.Validator
         /// </summary>
         private void ValidateProbabilityContributor(LineClassification lineClassification)
         {
-            if (lineClassification.ClassificationType == LineClassificationType.Hint)
+            if (lineClassification.ClassificationType == ClassificationType.Hint)
             {
                 return;
             }

@@ -1,0 +1,17 @@
+using System;
+using Synonor.Drademex.Standardize.Licensing;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace UnitTest.Standardize.Licensing
+{
+    [TestClass]
+    public class LicenseManagerTests
+    {
+        [TestMethod]
+        public void LicenseManagerRefusesWithoutTheLicensingLibrary()
+        {
+            // No licensing library and no licence file ship, so the manager cannot be created.
+            Assert.ThrowsException<DllNotFoundException>(() => new LicenseManager());
+        }
+    }
+}
