@@ -19,8 +19,8 @@ namespace Synonor.Drademex.Standardize.Standalone
 
                 var source = new CancellationTokenSource();
                 // Ctrl+C cancels the token, which stops the Thrift server and lets Main fall
-                // through to the shutdown message.
-                Console.CancelKeyPress += (s, ea) => { source.Cancel(); };
+                // through to the shutdown message; the process is kept alive until then.
+                Console.CancelKeyPress += (s, ea) => { ea.Cancel = true; source.Cancel(); };
 
                 TServer server = null;
                 try
