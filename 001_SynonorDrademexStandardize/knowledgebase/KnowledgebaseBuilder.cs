@@ -52,6 +52,8 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
             // score of 31 in the gazetteer.
             var countryConfiguration = new CountryConfiguration(CountryIso3, globalConfiguration, null);
             countryConfiguration.UpdateGazetteerSettings(new GazetteerSettings { BestFitThreshold = 25 });
+            countryConfiguration.AddLayoutFormat(CreateCountryLayout());
+            countryConfiguration.DefaultLayoutName = CountryIso3;
             provider.SaveCountryConfiguration(countryConfiguration);
 
             var countryBinding = new CountryBinding();
@@ -220,10 +222,48 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
                 configuration.AddInitialLineContext(initialLineContext);
             }
 
+            configuration.AddLayoutFormat(CreateGlobalLayout());
+            configuration.DefaultLayoutName = "Global";
+
             configuration.AddPremiseAndStreetTransformationRule(CreatePremiseAndStreetRule());
             configuration.AddNameTransformationRule(CreateNameRule());
             configuration.AddOrganisationTransformationRule(CreateOrganisationRule());
             return configuration;
+        }
+
+        /// <summary>
+        /// Whole lines, one classification each; the locality and province lines are joined, in
+        /// that order, when there are more lines than the dimension allows.
+        /// </summary>
+        private static LayoutFormat CreateGlobalLayout()
+        {
+            return new LayoutFormat(
+                "Global",
+                "One classification a line",
+                new LayoutLine(null, new LayoutClassificationItem("Name", 0)),
+                new LayoutLine(null, new LayoutClassificationItem("Company", 0)),
+                new LayoutLine(null, new LayoutClassificationItem("PremiseAndStreet", 0)),
+                new LayoutLine(1, new LayoutClassificationItem("Locality", 0)),
+                new LayoutLine(2, new LayoutClassificationItem("Province", 0)),
+                new LayoutLine(null, new LayoutClassificationItem("Postcode", 0)),
+                new LayoutLine(null, new LayoutClassificationItem("Country", 0)));
+        }
+
+        /// <summary>
+        /// A United Kingdom address: the name and the street from their components, and no
+        /// country line.
+        /// </summary>
+        private static LayoutFormat CreateCountryLayout()
+        {
+            return new LayoutFormat(
+                CountryIso3,
+                "United Kingdom address",
+                new LayoutLine(null, new LayoutAtomicItem("Name", "Title", 0), new LayoutAtomicItem("Name", "Forenames", 0), new LayoutAtomicItem("Name", "Surname", 0)),
+                new LayoutLine(null, new LayoutClassificationItem("Company", 0)),
+                new LayoutLine(null, new LayoutAtomicItem("PremiseAndStreet.Building", "Number", 0), new LayoutAtomicItem("PremiseAndStreet.MajorStreet", "Description", 0), new LayoutAtomicItem("PremiseAndStreet.MajorStreet", "Type", 0)),
+                new LayoutLine(1, new LayoutClassificationItem("Locality", 0)),
+                new LayoutLine(2, new LayoutClassificationItem("Province", 0)),
+                new LayoutLine(null, new LayoutClassificationItem("Postcode", 0)));
         }
 
         private static PatternDefinition CreatePatternDefinition(string name, params string[] contributors)
