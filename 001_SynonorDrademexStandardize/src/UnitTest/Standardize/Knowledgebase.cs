@@ -15,19 +15,31 @@ namespace UnitTest.Standardize
     [TestClass]
     public static class Knowledgebase
     {
+        private static string _root;
+
         public static string Folder { get; private set; }
 
         [AssemblyInitialize]
         public static void Build(TestContext context)
         {
-            Folder = Path.Combine(Path.GetTempPath(), "kb-" + Guid.NewGuid().ToString("N"));
-            KnowledgebaseBuilder.Build(Folder);
+            _root = Path.Combine(Path.GetTempPath(), "kb-" + Guid.NewGuid().ToString("N"));
+            Folder = BuildNew();
         }
 
         [AssemblyCleanup]
         public static void Delete()
         {
-            Directory.Delete(Folder, true);
+            Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// Builds a knowledgebase of its own, for a test that changes it.
+        /// </summary>
+        public static string BuildNew()
+        {
+            string folder = Path.Combine(_root, Guid.NewGuid().ToString("N"));
+            KnowledgebaseBuilder.Build(folder);
+            return folder;
         }
 
         /// <summary>
@@ -42,7 +54,12 @@ namespace UnitTest.Standardize
 
         public static StandardizeEngine CreateEngine()
         {
-            DalBinaryProvider provider = OpenProvider(Folder);
+            return CreateEngine(Folder);
+        }
+
+        public static StandardizeEngine CreateEngine(string folder)
+        {
+            DalBinaryProvider provider = OpenProvider(folder);
             var engine = new StandardizeEngine(provider);
             provider.Context = engine.EngineContext;
             return engine;

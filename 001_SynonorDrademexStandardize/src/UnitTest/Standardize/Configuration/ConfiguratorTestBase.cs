@@ -1,0 +1,44 @@
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Synonor.Drademex.Standardize;
+using Synonor.Drademex.Standardize.Configuration;
+using Synonor.Drademex.Standardize.Standardization;
+
+namespace UnitTest.Standardize.Configuration
+{
+    /// <summary>
+    /// A Configurator on a knowledgebase of the test's own; a change is read back by a new
+    /// Configurator or the engine on the same folder.
+    /// </summary>
+    public abstract class ConfiguratorTestBase
+    {
+        protected string Folder { get; private set; }
+
+        internal Configurator Configurator { get; private set; }
+
+        [TestInitialize]
+        public void OpenConfigurator()
+        {
+            Folder = Knowledgebase.BuildNew();
+            Configurator = new Configurator(Knowledgebase.OpenProvider(Folder));
+        }
+
+        internal Configurator Reopen()
+        {
+            return new Configurator(Knowledgebase.OpenProvider(Folder));
+        }
+
+        protected IStandardizeResult Standardize(params string[] lines)
+        {
+            using (StandardizeSession session = Knowledgebase.CreateEngine(Folder).CreateSession())
+            {
+                StandardizeTransaction transaction = session.CreateTransaction();
+                foreach (string line in lines)
+                {
+                    transaction.AddLine(line);
+                }
+
+                return transaction.Process();
+            }
+        }
+    }
+}
