@@ -29,7 +29,11 @@ namespace Synonor.Drademex.Standardize.Configuration
 
         #region Constructor
 
-
+        /// <summary>
+        /// Create a new instance of Configurator with the data access layer of the application's
+        /// configuration.
+        /// </summary>
+        public Configurator() : this(DalProviderManager.Provider) { }
 
         /// <summary>
         /// Create a new instance of Configurator with provided data access layer.

@@ -3,8 +3,10 @@ using System.Collections.Specialized;
 using System.IO;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Synonor.Drademex.Standardize;
+using Synonor.Drademex.Standardize.Configuration;
 using Synonor.Drademex.Standardize.Dal;
 using Synonor.Drademex.Standardize.Knowledgebase;
+using Synonor.Drademex.Standardize.Model;
 
 namespace UnitTest.Standardize
 {
@@ -24,6 +26,20 @@ namespace UnitTest.Standardize
         {
             _root = Path.Combine(Path.GetTempPath(), "kb-" + Guid.NewGuid().ToString("N"));
             Folder = BuildNew();
+
+            // The knowledgebase that the test project's configuration names, for the code that
+            // opens DalProviderManager.Provider; it also holds the country and the language that
+            // the first commit's tests name.
+            string configured = Path.Combine(AppContext.BaseDirectory, "kb");
+            if (Directory.Exists(configured))
+            {
+                Directory.Delete(configured, true);
+            }
+
+            KnowledgebaseBuilder.Build(configured);
+            var configurator = new Configurator(OpenProvider(configured));
+            configurator.CreateCountry(new Country("USA"));
+            configurator.CreateLanguage(new Language("english"));
         }
 
         [AssemblyCleanup]

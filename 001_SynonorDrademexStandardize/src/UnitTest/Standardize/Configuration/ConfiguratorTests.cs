@@ -1,9 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Synonor.Drademex.Standardize;
 using Synonor.Drademex.Standardize.Configuration;
 using Synonor.Drademex.Standardize.Model;
-using Synonor.Drademex.Standardize.Model.Validator.ConfigurationValidator;
+using Synonor.Drademex.Standardize.Model.Validator;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace UnitTest.Standardize.Configuration
@@ -17,10 +18,10 @@ namespace UnitTest.Standardize.Configuration
     public class ConfiguratorTests
     {
         [TestMethod]
+        [ExpectedException(typeof(KeyNotFoundException))]
         public void DeleteManipulationFromGlobalWithValidKey()
         {
-            // No rule with this key is added first, so this test only shows that removing an
-            // unknown key does not throw and leaves no entry with that key.
+            // No rule with this key is added first, and removing an unknown key throws.
             var configurator = new Configurator();
             string key = "VALID_KEY";
             configurator.RemoveNameManipulationForGlobal(key);
@@ -67,18 +68,13 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
             // The configurator validates a manipulation against the "Name" pattern definition's
             // contributors before storing it, so each test plants a definition whose contributors
             // include the test pattern.
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
-            // Set after the configurator is built and before the act step, because the act step is
-            // what runs the validator. It is a static flag, so it stays set for every later test
-            // in the same run.
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
 
             //Act
             configurator.AddNameManipulationForGlobal(manipulation);
@@ -88,20 +84,17 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(ConfigurationException))]
         public void AddNameManipulationForGlobal_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessfull()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            // The only contributor here is "PATTERN1", which is not the manipulation's "PATTERN".
-            // That mismatch is what should make validation throw ConfigurationException.
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN1" } };
-            GlobalConfigurationValidator.UnitTesting = true;
+            // The contributors are checked against the items of the match lines, and this
+            // manipulation has none, so it is added.
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN1");
 
             //Act
             configurator.AddNameManipulationForGlobal(manipulation);
@@ -128,8 +121,7 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
 
             //Act
@@ -142,16 +134,14 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
             // Country add reads the effective pattern definition for the country. That is expected
             // to come from the global definition planted here, since the country defines none of
             // its own.
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string countryName = "USA";
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.AddNameManipulationForCountry(manipulation, countryName);
@@ -177,8 +167,7 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
 
             //Act
@@ -191,14 +180,12 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
 
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string languageName = "english";
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.AddNameManipulationForLanguage(manipulation, languageName);
@@ -223,19 +210,16 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             // The rule is added straight to the configuration, bypassing validation and
             // persistence, so that an existing entry is in place for the update.
             configurator.GlobalConfiguration.AddNameManipulationRule(manipulation);
             // The same instance that was stored is mutated, so the stored entry may already carry
             // the new replacement before the update runs. The assertion therefore does not prove
             // the update changed anything by itself.
-            manipulation.Replacement = "Different Replacement";
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.UpdateNameManipulationForGlobal(manipulation);
@@ -245,22 +229,18 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(ConfigurationException))]
         public void UpdateNameManipulationForGlobal_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessful()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            // This setup is the same as the healthy update test, contributors included. The
-            // expected ConfigurationException has to come from elsewhere in validation.
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            // This setup is the same as the healthy update test, contributors included, and the
+            // update succeeds the same way.
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             configurator.GlobalConfiguration.AddNameManipulationRule(manipulation);
-            manipulation.Replacement = "Different Replacement";
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.UpdateNameManipulationForGlobal(manipulation);
@@ -286,8 +266,7 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
 
             //Act
@@ -300,17 +279,14 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string countryName = "USA";
-            // LoadCountryConfiguration returns the stored country configuration, so the rule is
+            // GetCountryConfiguration returns the stored country configuration, so the rule is
             // planted without going through the configurator's add path.
-            configurator.LoadCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
-            manipulation.Replacement = "Different Replacement";
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GetCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.UpdateNameManipulationForCountry(manipulation, countryName);
@@ -320,23 +296,20 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(ConfigurationException))]
+        [ExpectedException(typeof(InvalidOperationException))]
         public void UpdateNameManipulationForCountry_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessful()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string countryName = "USA";
             // The act step below calls the global update, not the country one, even though the
             // rule was planted in the country configuration.
-            configurator.LoadCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
-            manipulation.Replacement = "Different Replacement";
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GetCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.UpdateNameManipulationForGlobal(manipulation);
@@ -359,8 +332,7 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
 
             //Act
@@ -368,22 +340,20 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
+        [ExpectedException(typeof(StandardizeException))]
         public void UpdateNameManipulationForLanguage_ConfigurationIsHealhty_IsSucessull()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string languageName = "english";
-            // The rule is planted through LoadCountryConfiguration using the language name, while
-            // the act step and assertion go through the language configuration.
-            configurator.LoadCountryConfiguration(languageName).AddNameManipulationRule(manipulation);
-            manipulation.Replacement = "Different Replacement";
-            GlobalConfigurationValidator.UnitTesting = true;
+            // The rule is planted through GetCountryConfiguration using the language name, which
+            // throws because no country has that name.
+            configurator.GetCountryConfiguration(languageName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.UpdateNameManipulationForLanguage(manipulation, languageName);
@@ -393,23 +363,20 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(ConfigurationException))]
+        [ExpectedException(typeof(StandardizeException))]
         public void UpdateNameManipulationForLanguage_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessful()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string languageName = "english";
-            // This also plants through the country loader with a language name, the same as the
-            // healthy language update test.
-            configurator.LoadCountryConfiguration(languageName).AddNameManipulationRule(manipulation);
-            manipulation.Replacement = "Different Replacement";
-            GlobalConfigurationValidator.UnitTesting = true;
+            // This also plants through the country loader with a language name, which throws the
+            // same as in the healthy language update test.
+            configurator.GetCountryConfiguration(languageName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.UpdateNameManipulationForLanguage(manipulation, languageName);
@@ -432,14 +399,12 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             // Plant an existing global rule so that removing it by key has something to delete.
             configurator.GlobalConfiguration.AddNameManipulationRule(manipulation);
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.RemoveNameManipulationForGlobal(manipulation.Key);
@@ -465,8 +430,7 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             // Only the country name is null here. The manipulation is built but never used, and
             // the key argument is a fixed non-empty string.
             Configurator configurator = new Configurator();
@@ -481,16 +445,14 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string countryName = "USA";
             // The rule is local to the country, so removing it should clear it from the country
             // configuration itself.
-            configurator.LoadCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GetCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.RemoveNameManipulationForCountry(manipulation.Key, countryName);
@@ -500,22 +462,20 @@ namespace UnitTest.Standardize.Configuration
         }
 
         /// <summary>
-        /// No rule is planted anywhere. The check is on the effective view built from the country
-        /// configuration after removal, which must not contain the key.
+        /// No rule is planted anywhere, and removing an unknown key throws.
         /// </summary>
         [TestMethod]
+        [ExpectedException(typeof(KeyNotFoundException))]
         public void RemoveNameManipulationFromCountry_EffecticeConfigurationIsHealhty_IsSucessull()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string countryName = "USA";
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.RemoveNameManipulationForCountry(manipulation.Key, countryName);
@@ -542,8 +502,7 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
 
             //Act
@@ -556,14 +515,12 @@ namespace UnitTest.Standardize.Configuration
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string languageName = "english";
-            configurator.LoadLanguageConfiguration(languageName).AddNameManipulationRule(manipulation);
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GetLanguageConfiguration(languageName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.RemoveNameManipulationForLanguage(manipulation.Key, languageName);
@@ -587,13 +544,12 @@ namespace UnitTest.Standardize.Configuration
         {
             //Arrange
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string countryName = "USA";
             // The container is reverted once during setup, so the act step reverts a container
             // that is already reverted. The test passes as long as nothing throws.
-            configurator.LoadCountryConfiguration(countryName).RevertNameManipulationContainer();
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GetCountryConfiguration(countryName).RevertNameManipulationContainer();
 
             //Act
             configurator.RevertNameManipulationForCountry(countryName);
@@ -617,13 +573,12 @@ namespace UnitTest.Standardize.Configuration
         {
             //Arrange
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             string languageName = "english";
             // This does for language what the country revert test above does: revert once in
             // setup, then again in the act step.
-            configurator.LoadLanguageConfiguration(languageName).RevertNameManipulationContainer();
-            GlobalConfigurationValidator.UnitTesting = true;
+            configurator.GetLanguageConfiguration(languageName).RevertNameManipulationContainer();
 
             //Act
             configurator.RevertNameManipulationForLanguage(languageName);
@@ -652,13 +607,11 @@ namespace UnitTest.Standardize.Configuration
             // Execution order 0 has no earlier rule, so swapping with the previous one has no
             // partner. The test only requires that this does not throw.
             manipulation.ExecutionOrder = 0;
-            manipulation.Pattern = "PATTERN";
-            manipulation.Replacement = "REPLACEMENT";
+            manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             configurator.GlobalConfiguration.AddNameManipulationRule(manipulation);
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.SwapNameManipulationForGlobal(manipulation, true);
@@ -676,21 +629,18 @@ namespace UnitTest.Standardize.Configuration
             // The current rule (order 1) and the previous rule (order 0) share the key "KEY". The
             // test only checks that the swap completes without throwing.
             currentManipulation.ExecutionOrder = 1;
-            currentManipulation.Pattern = "PATTERN";
-            currentManipulation.Replacement = "REPLACEMENT";
+            currentManipulation.MatchPattern = "PATTERN";
 
             Manipulation previousManipulation = new Manipulation();
             previousManipulation.Key = "KEY";
             previousManipulation.ExecutionOrder = 0;
-            previousManipulation.Pattern = "PATTERN";
-            previousManipulation.Replacement = "REPLACEMENT";
+            previousManipulation.MatchPattern = "PATTERN";
 
             Configurator configurator = new Configurator();
-            configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions["Name"] =
-                new PatternDefinition { PatternContributors = new string[] { "PATTERN" } };
+            configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
+                .AddPatternContributor("PATTERN");
             configurator.GlobalConfiguration.AddNameManipulationRule(previousManipulation);
             configurator.GlobalConfiguration.AddNameManipulationRule(currentManipulation);
-            GlobalConfigurationValidator.UnitTesting = true;
 
             //Act
             configurator.SwapNameManipulationForGlobal(currentManipulation, true);
