@@ -27,10 +27,14 @@ namespace UnitTest.Standardize.Configuration
             return new Configurator(Knowledgebase.OpenProvider(Folder));
         }
 
+        /// <summary>
+        /// Standardises the lines with GBR as the session's default country.
+        /// </summary>
         protected IStandardizeResult Standardize(params string[] lines)
         {
             using (StandardizeSession session = Knowledgebase.CreateEngine(Folder).CreateSession())
             {
+                session.SetDefaultCountry("GBR");
                 StandardizeTransaction transaction = session.CreateTransaction();
                 foreach (string line in lines)
                 {

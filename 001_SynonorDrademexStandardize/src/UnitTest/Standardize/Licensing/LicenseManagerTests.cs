@@ -11,7 +11,7 @@ namespace UnitTest.Standardize.Licensing
         public void LicenseManagerRefusesWithoutTheLicensingLibrary()
         {
             // No licensing library and no licence file ship, so the manager cannot be created.
-            Assert.ThrowsException<DllNotFoundException>(() => new LicenseManager());
+            Assert.ThrowsExactly<DllNotFoundException>(() => new LicenseManager());
         }
     }
 }
