@@ -124,6 +124,19 @@ namespace UnitTest.Standardize.Formatting
         }
 
         [TestMethod]
+        public void AnEngineWithoutEventsUsesItsDefaultEvents()
+        {
+            var engine = new FormatEngine();
+            engine.AddGlobalLayouts("Global", FormatHelper.GetFormatLayouts(Knowledgebase.OpenProvider(Knowledgebase.Folder)).Single(c => c.LayoutCountry == "@GLOBAL@").FormatLayouts);
+            FormatSession session = engine.CreateSession();
+            session.ConfigureLayoutDimension(40, 6);
+            var input = new FormatInput();
+            input.AddElement("Locality.0", "Paris");
+
+            Assert.AreEqual("Formatting data under 'global' layout.", Format(session, input).EventList.Single().Description);
+        }
+
+        [TestMethod]
         public void AnIncompleteEventListIsRefused()
         {
             var engine = new FormatEngine();
