@@ -110,10 +110,9 @@ namespace Synonor.Drademex.Standardize.Normalization
 			{
 				throw new ArgumentNullException("normalizationElement", "Normalization element cannot be null or empty.");
 			}
-			var operations = normalizationStatesToProcess;
 			// Rejects repeats such as (StandardSpelling, StandardSpelling); Distinct count 1
 			// against length 2 throws.
-			if (!operations.Length.Equals(operations.Distinct().Count()))
+			if (!normalizationStatesToProcess.Length.Equals(normalizationStatesToProcess.Distinct().Count()))
 			{
 				throw new StandardizeException("Duplicated normalization operation types specified.");
 			}
@@ -153,7 +152,7 @@ namespace Synonor.Drademex.Standardize.Normalization
 			}
 
 			// Logging
-			_logHelper.AppendLineFormat(" ~ Normalization requested on {0}: {1}", normalizationElement, string.Join(", ", operations.Select(t => t.ToString())));
+			_logHelper.AppendLineFormat(" ~ Normalization requested on {0}: {1}", normalizationElement, string.Join(", ", normalizationStatesToProcess.Select(t => t.ToString())));
 			_logHelper.AppendTaskHeader("[ Post-Normalize ]");
 			// entitiesToTransform is a deferred query, so it is evaluated again here and shows the
 			// values after normalization.

@@ -170,21 +170,6 @@ namespace UnitTest.Standardize.Configuration
                 executionOrder);
         }
 
-        private IStandardizeResult StandardizeHinted(string classification, params string[] lines)
-        {
-            using (StandardizeSession session = Knowledgebase.CreateEngine(Folder).CreateSession())
-            {
-                session.SetDefaultCountry("GBR");
-                StandardizeTransaction transaction = session.CreateTransaction();
-                foreach (string line in lines)
-                {
-                    transaction.AddLine(line, classification);
-                }
-
-                return transaction.Process();
-            }
-        }
-
         private static Manipulation StreetThenNumber(int executionOrder)
         {
             PatternToken description = Token(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g1");

@@ -32,13 +32,22 @@ namespace UnitTest.Standardize.Configuration
         /// </summary>
         protected IStandardizeResult Standardize(params string[] lines)
         {
+            return StandardizeHinted(string.Empty, lines);
+        }
+
+        /// <summary>
+        /// Standardises the lines, each hinted with the classification, with GBR as the session's
+        /// default country.
+        /// </summary>
+        protected IStandardizeResult StandardizeHinted(string classification, params string[] lines)
+        {
             using (StandardizeSession session = Knowledgebase.CreateEngine(Folder).CreateSession())
             {
                 session.SetDefaultCountry("GBR");
                 StandardizeTransaction transaction = session.CreateTransaction();
                 foreach (string line in lines)
                 {
-                    transaction.AddLine(line);
+                    transaction.AddLine(line, classification);
                 }
 
                 return transaction.Process();
