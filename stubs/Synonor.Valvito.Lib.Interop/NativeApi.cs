@@ -3,7 +3,6 @@
 // through .NET's NativeLibrary and hands out its exports as delegates. It knows nothing of
 // licences; with no library at the path, Initialize throws and nothing is loaded.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -11,16 +10,12 @@ namespace Synonor.Valvito.Lib.Interop
 {
     public abstract class NativeApi : IDisposable
     {
-        private static readonly HashSet<string> LoadedLibraries = new HashSet<string>(StringComparer.Ordinal);
-
         private readonly string _libraryPath;
-        private readonly bool _allowMultipleLoads;
         private IntPtr _handle;
 
         protected NativeApi(string libraryPath, bool allowMultipleLoads)
         {
             _libraryPath = libraryPath;
-            _allowMultipleLoads = allowMultipleLoads;
         }
 
         /// <summary>
@@ -28,14 +23,7 @@ namespace Synonor.Valvito.Lib.Interop
         /// </summary>
         protected void Initialize()
         {
-            string fullPath = Path.GetFullPath(_libraryPath);
-            lock (LoadedLibraries)
-            {
-                if (!_allowMultipleLoads && LoadedLibraries.Contains(fullPath))
-                    throw new InvalidOperationException("The library '" + fullPath + "' is already loaded.");
-                _handle = NativeLibrary.Load(fullPath);
-                LoadedLibraries.Add(fullPath);
-            }
+            _handle = NativeLibrary.Load(Path.GetFullPath(_libraryPath));
             CreateFunctions();
         }
 
@@ -64,10 +52,6 @@ namespace Synonor.Valvito.Lib.Interop
                 return;
             NativeLibrary.Free(_handle);
             _handle = IntPtr.Zero;
-            lock (LoadedLibraries)
-            {
-                LoadedLibraries.Remove(Path.GetFullPath(_libraryPath));
-            }
         }
     }
 }

@@ -34,8 +34,7 @@ namespace Thrift.Protocol
     {
         Call = 1,
         Reply = 2,
-        Exception = 3,
-        Oneway = 4
+        Exception = 3
     }
 
     public struct TMessage
@@ -117,7 +116,6 @@ namespace Thrift.Protocol
 
     public class TProtocolException : TException
     {
-        public const int UNKNOWN = 0;
         public const int INVALID_DATA = 1;
         public const int NEGATIVE_SIZE = 2;
         public const int BAD_VERSION = 4;

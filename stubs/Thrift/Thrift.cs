@@ -31,12 +31,7 @@ namespace Thrift
             InvalidMessageType,
             WrongMethodName,
             BadSequenceID,
-            MissingResult,
-            InternalError,
-            ProtocolError,
-            InvalidTransform,
-            InvalidProtocol,
-            UnsupportedClientType
+            MissingResult
         }
 
         public TApplicationException(ExceptionType type, string message) : base(message)

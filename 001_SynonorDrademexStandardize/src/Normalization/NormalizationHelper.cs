@@ -362,9 +362,6 @@ namespace Synonor.Drademex.Standardize.Normalization
                 case NormalizationState.CASE_ADJUSTED_FULL:
                     normalizedValue = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(value.Value.StandardSpelling.ToLowerInvariant());
                     break;
-                case NormalizationState.PRECASED:
-                    normalizedValue = value.Value.Value;
-                    break;
                 default:
                     normalizedValue = string.Empty;
                     break;

@@ -42,6 +42,26 @@ namespace UnitTest.Standardize
             configurator.CreateLanguage(new Language("english"));
         }
 
+        /// <summary>
+        /// Gives the country USA and the language english of the configured knowledgebase empty
+        /// name-manipulation containers of their own, which the first commit's tests plant their
+        /// rules in; called before each of those tests, so none depends on what another saved.
+        /// </summary>
+        public static void GiveNameManipulationContainers()
+        {
+            var configurator = new Configurator();
+            CountryConfiguration country = configurator.GetCountryConfiguration("USA");
+            LanguageConfiguration language = configurator.GetLanguageConfiguration("english");
+            country.AddNameManipulationContainer(new ManipulationContainer());
+            language.AddNameManipulationContainer(new ManipulationContainer());
+            using (ITransaction transaction = DalProviderManager.Provider.BeginTransaction())
+            {
+                DalProviderManager.Provider.SaveCountryConfiguration(country);
+                DalProviderManager.Provider.SaveLanguageConfiguration(language);
+                transaction.Commit();
+            }
+        }
+
         [AssemblyCleanup]
         public static void Delete()
         {

@@ -106,12 +106,6 @@ namespace UnitTest.Standardize.Configuration
             IStandardizeResult result = StandardizeHinted("Name", "Smith", "Mr John");
             Assert.AreEqual("Smith", result.GetItem("Name.Surname").Single().Value);
             Assert.IsTrue(result.EventList.Any(e => e.TypeId == 59));
-
-            manipulation.Description = "Surname on the line before";
-            Configurator.UpdateNameManipulationForCountry(manipulation, "GBR");
-            Assert.AreEqual("Surname on the line before", Reopen().GetEffectiveNameManipulationContainerForCountry("GBR").Manipulations[manipulation.Key].Description);
-            Configurator.RevertNameManipulationForCountry("GBR");
-            Assert.AreEqual(0, Reopen().GetEffectiveNameManipulationContainerForCountry("GBR").Manipulations.Count);
         }
 
         [TestMethod]

@@ -17,6 +17,12 @@ namespace UnitTest.Standardize.Configuration
     [TestClass]
     public class ConfiguratorTests
     {
+        [TestInitialize]
+        public void GiveNameManipulationContainers()
+        {
+            Knowledgebase.GiveNameManipulationContainers();
+        }
+
         [TestMethod]
         [ExpectedException(typeof(KeyNotFoundException))]
         public void DeleteManipulationFromGlobalWithValidKey()
@@ -84,15 +90,16 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
+        [ExpectedException(typeof(ValidationException))]
         public void AddNameManipulationForGlobal_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessfull()
         {
             //Arrange
             Manipulation manipulation = new Manipulation();
             manipulation.Key = "KEY";
-            manipulation.MatchPattern = "PATTERN";
+            manipulation.AddMatchLine(new PatternLine(new PatternToken("VALUE", "V")));
             Configurator configurator = new Configurator();
-            // The contributors are checked against the items of the match lines, and this
-            // manipulation has none, so it is added.
+            // The item "VALUE" of the manipulation's match line is not among the contributors.
+            // That mismatch is what makes validation throw.
             configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
                 .AddPatternContributor("PATTERN1");
 
@@ -229,6 +236,7 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
+        [ExpectedException(typeof(ValidationException))]
         public void UpdateNameManipulationForGlobal_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessful()
         {
             //Arrange
@@ -236,11 +244,12 @@ namespace UnitTest.Standardize.Configuration
             manipulation.Key = "KEY";
             manipulation.MatchPattern = "PATTERN";
             Configurator configurator = new Configurator();
-            // This setup is the same as the healthy update test, contributors included, and the
-            // update succeeds the same way.
+            // This setup is the same as the healthy update test, contributors included. The
+            // updated manipulation then matches an item, "VALUE", that is not a contributor.
             configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
                 .AddPatternContributor("PATTERN");
             configurator.GlobalConfiguration.AddNameManipulationRule(manipulation);
+            manipulation.AddMatchLine(new PatternLine(new PatternToken("VALUE", "V")));
 
             //Act
             configurator.UpdateNameManipulationForGlobal(manipulation);
@@ -340,7 +349,6 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(StandardizeException))]
         public void UpdateNameManipulationForLanguage_ConfigurationIsHealhty_IsSucessull()
         {
             //Arrange
@@ -351,9 +359,9 @@ namespace UnitTest.Standardize.Configuration
             configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
                 .AddPatternContributor("PATTERN");
             string languageName = "english";
-            // The rule is planted through GetCountryConfiguration using the language name, which
-            // throws because no country has that name.
-            configurator.GetCountryConfiguration(languageName).AddNameManipulationRule(manipulation);
+            // The rule is planted in the language configuration, which the act step and the
+            // assertion go through.
+            configurator.GetLanguageConfiguration(languageName).AddNameManipulationRule(manipulation);
 
             //Act
             configurator.UpdateNameManipulationForLanguage(manipulation, languageName);
@@ -363,7 +371,7 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(StandardizeException))]
+        [ExpectedException(typeof(ValidationException))]
         public void UpdateNameManipulationForLanguage_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessful()
         {
             //Arrange
@@ -374,9 +382,10 @@ namespace UnitTest.Standardize.Configuration
             configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
                 .AddPatternContributor("PATTERN");
             string languageName = "english";
-            // This also plants through the country loader with a language name, which throws the
-            // same as in the healthy language update test.
-            configurator.GetCountryConfiguration(languageName).AddNameManipulationRule(manipulation);
+            // Planted as in the healthy language update test; the updated manipulation then
+            // matches an item that is not a contributor.
+            configurator.GetLanguageConfiguration(languageName).AddNameManipulationRule(manipulation);
+            manipulation.AddMatchLine(new PatternLine(new PatternToken("VALUE", "V")));
 
             //Act
             configurator.UpdateNameManipulationForLanguage(manipulation, languageName);
@@ -462,7 +471,8 @@ namespace UnitTest.Standardize.Configuration
         }
 
         /// <summary>
-        /// No rule is planted anywhere, and removing an unknown key throws.
+        /// No rule is planted anywhere, and removing an unknown key from the country's own
+        /// container throws.
         /// </summary>
         [TestMethod]
         [ExpectedException(typeof(KeyNotFoundException))]

@@ -165,8 +165,6 @@ namespace UnitTest.Standardize.Standardization
             Assert.AreEqual("DOCTOR", title());
             result.Normalize("Title", NormalizationState.CASE_ADJUSTED_FULL);
             Assert.AreEqual("Doctor", title());
-            result.Normalize("Title", NormalizationState.PRECASED);
-            Assert.AreEqual("Dr", title());
         }
 
         [TestMethod]
