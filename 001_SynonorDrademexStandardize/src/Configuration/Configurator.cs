@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using Synonor.Drademex.Standardize.Model;
 using Synonor.Drademex.Standardize.Dal;
@@ -138,19 +139,19 @@ namespace Synonor.Drademex.Standardize.Configuration
             get
             {
                 ReadOnlyCollection<CountryDetail> countries = _provider.CountryResource.CountryDetails;
-                IEnumerable<string> countryName = from e in countries select e.Name;
+                IEnumerable<string> countryName = from e in countries select e.Iso3;
                 IEnumerable<string> excludedCountry = from e in _context.CountryBinding.AllCountries select e.Name;
-                // Country names are compared with set difference, and the loop below then keeps
-                // the provider's own order. Example: details A, B, C with B already bound gives A,
-                // C.
+                // ISO3 codes, the names of the binding nodes, are compared with set difference,
+                // and the loop below then keeps the provider's own order. Example: details A, B, C
+                // with B already bound gives A, C.
                 string[] availableCountry = countryName.Except(excludedCountry).ToArray();
                 List<CountryDetail> c = new List<CountryDetail>();
 
-                // Names are matched rather than details so that an entry is filtered by name
-                // alone. A name listed twice in the details is kept twice.
+                // Codes are matched rather than details so that an entry is filtered by code
+                // alone. A code listed twice in the details is kept twice.
                 foreach (CountryDetail e in countries)
                 {
-                    if (availableCountry.Contains(e.Name))
+                    if (availableCountry.Contains(e.Iso3))
                     {
                         c.Add(e);
                     }
@@ -774,6 +775,22 @@ namespace Synonor.Drademex.Standardize.Configuration
                     // is removed. Both steps share the transaction, so neither name is lost on
                     // failure.
                     _provider.SaveLanguageConfiguration(configuration);
+
+                    // The language's token lookups, if it has any, go over to the new name
+                    // before the old name's folder is removed with them.
+                    IDictionary<string, IEnumerable<TokenLookup>> tokenLookups = null;
+                    try
+                    {
+                        tokenLookups = _provider.LoadTokenLookupsForLanguage(oldLanguageName);
+                    }
+                    catch (IOException)
+                    {
+                        Log.Debug("The language has no token lookups of its own.");
+                    }
+                    if (tokenLookups != null)
+                    {
+                        _provider.SaveTokenLookupsForLanguage(newLanguageName, tokenLookups);
+                    }
 
                     _provider.RemoveLanguageConfiguration(oldLanguageName);
                     tx.Commit();

@@ -172,7 +172,7 @@ namespace Synonor.Drademex.Standardize.Standardization
             }
 
             DescriptiveEvent standardEvent = nonContextResource.EventDefinitions[eventToRaise];
-            workInProgress.AddEvent(raiser, new StandardizeEvent { Name = standardEvent.Description, TypeId = (int)standardEvent.Number, TransactionInput = transactionInput });
+            workInProgress.AddEvent(raiser, new StandardizeEvent { Name = standardEvent.Description, TypeId = (int)standardEvent.Number, TransactionInput = transactionInput, Severity = standardEvent.Severity });
         }
 
         private static StandardizeResult PrepareStandardizeResult(IStandardizeWorkInProgress workInProgress, INonContextResource nonContextResource)

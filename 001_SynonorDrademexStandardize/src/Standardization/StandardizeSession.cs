@@ -647,9 +647,7 @@ namespace Synonor.Drademex.Standardize.Standardization
 
                 var descriptiveEvent = EngineContext.DescriptiveEventGroup.DescriptiveEvents[eventNumber];
 
-                // Severity is not set here, so counting depends on how StandardizeEvent derives
-                // it.
-                var standardizeEvent = new StandardizeEvent { TransactionInput = transactionInput, Name = descriptiveEvent.Description, TypeId = (int)descriptiveEvent.Number };
+                var standardizeEvent = new StandardizeEvent { TransactionInput = transactionInput, Name = descriptiveEvent.Description, TypeId = (int)descriptiveEvent.Number, Severity = descriptiveEvent.Severity };
 
                 if (_isCollectEventDetail == true)
                     _eventList.Add(standardizeEvent);

@@ -295,7 +295,8 @@ namespace Synonor.Drademex.Standardize.Standardization
                 {
                     TransactionInput = _userInput,
                     Name = descriptiveEvent.Description,
-                    TypeId = (int)descriptiveEvent.Number
+                    TypeId = (int)descriptiveEvent.Number,
+                    Severity = descriptiveEvent.Severity
                 };
                 result.InsertEvent(standEvent);
             }

@@ -79,8 +79,10 @@ namespace UnitTest.Standardize.Configuration
             Assert.AreEqual(0, Configurator.ValidateTokenCsvBulkImportForLanguage(language).Count());
             Configurator.TokenCsvBulkImportForLanguage(ImportType.CommaSeparated, language);
             Assert.IsTrue(Reopen().IsTokenResourceExistForLanguage("English", "StreetType"));
-            Configurator.RemoveTokenResourceForLanguage("English", "StreetType");
-            Assert.IsFalse(Reopen().IsTokenResourceExistForLanguage("English", "StreetType"));
+            Configurator.RenameLanguage("English", "British");
+            Assert.IsTrue(Reopen().IsTokenResourceExistForLanguage("British", "StreetType"), "a renamed language keeps its token lookups");
+            Configurator.RemoveTokenResourceForLanguage("British", "StreetType");
+            Assert.IsFalse(Reopen().IsTokenResourceExistForLanguage("British", "StreetType"));
         }
 
         [TestMethod]

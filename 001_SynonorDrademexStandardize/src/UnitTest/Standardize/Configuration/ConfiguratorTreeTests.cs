@@ -22,7 +22,7 @@ namespace UnitTest.Standardize.Configuration
         {
             Assert.AreEqual("GBR", Configurator.CountryBinding.AllCountries.Single().Name);
             Assert.AreEqual("GBR", Configurator.Countries.CountryDetails.Single().Iso3);
-            Assert.AreEqual("GBR", Configurator.CountriesAvailable.Single().Iso3);
+            Assert.AreEqual(0, Configurator.CountriesAvailable.Count, "GBR is configured");
             Assert.AreEqual(140, Configurator.DescriptiveEventGroup.DescriptiveEvents.Count);
             Assert.IsTrue(Configurator.UserKnowledge.UserKnowledgeDefinitions.ContainsKey("Name"));
             Assert.IsTrue(Configurator.GlobalEffectiveTokenDefinition.ContainsKey("StreetType"));

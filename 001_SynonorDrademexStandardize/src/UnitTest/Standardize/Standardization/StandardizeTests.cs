@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Synonor.Drademex.Standardize;
+using Synonor.Drademex.Standardize.Dal.Serializer;
 using Synonor.Drademex.Standardize.Model;
 using Synonor.Drademex.Standardize.Report;
 using Synonor.Drademex.Standardize.Standardization;
@@ -86,7 +87,9 @@ namespace UnitTest.Standardize.Standardization
         [TestMethod]
         public void SetDefaultCountryRejectsBadInput()
         {
+            _session.IsCollectEventDetail = true;
             Assert.ThrowsExactly<StandardizeException>(() => _session.SetDefaultCountry("FRA"));
+            Assert.AreEqual(DescriptiveEventSeverity.Warning, _session.GetEventList().Single(e => e.TypeId == 39).Severity);
             Assert.ThrowsExactly<StandardizeException>(() => _session.SetDefaultCountry("GBR", 1000));
             Assert.ThrowsExactly<ArgumentException>(() => _session.SetDefaultCountry("GBRX", 50, CountryInputFormat.Iso3));
         }
@@ -122,6 +125,27 @@ namespace UnitTest.Standardize.Standardization
         }
 
         [TestMethod]
+        public void ACountryWithoutConfigurationRaisesAnEvent()
+        {
+            // France is in the country resource, but has no configuration.
+            string folder = Knowledgebase.BuildNew();
+            var resources = new BinarySerializationHelper(folder, null);
+            CountryResource countries = resources.GetConfiguration<CountryResource>();
+            countries.AddCountryDetail(new CountryDetail("France", "FR", "FRA", "French Republic", 250));
+            resources.SaveConfiguration(countries);
+
+            using (StandardizeSession session = Knowledgebase.CreateEngine(folder).CreateSession())
+            {
+                session.SetDefaultCountry("GBR");
+                StandardizeTransaction transaction = session.CreateTransaction();
+                transaction.AddLine("10 Downing Street");
+                transaction.SetIso3166("FRA");
+
+                Assert.AreEqual(DescriptiveEventSeverity.Warning, transaction.Process().EventList.Single(e => e.TypeId == 44).Severity);
+            }
+        }
+
+        [TestMethod]
         public void LinesAreCheckedWhenTheyAreAdded()
         {
             StandardizeTransaction transaction = _session.CreateTransaction();
@@ -134,7 +158,7 @@ namespace UnitTest.Standardize.Standardization
 
             IStandardizeResult result = transaction.Process();
 
-            Assert.IsTrue(result.EventList.Any(e => e.TypeId == 40));
+            Assert.AreEqual(DescriptiveEventSeverity.Warning, result.EventList.Single(e => e.TypeId == 40).Severity);
             Assert.AreEqual(10, result.ClassifiedLines.Count);
         }
 
