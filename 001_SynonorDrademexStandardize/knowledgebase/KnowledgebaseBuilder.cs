@@ -152,7 +152,7 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
 
         private static readonly string[] HintedClassifications =
         {
-            "Company", "Name", "PremiseAndStreet", "DoubleDependentLocality", "DependentLocality", "Locality", "Province", "Postcode", "Country"
+            "Unclassified", "Company", "Position", "Division", "Name", "PremiseAndStreet", "DoubleDependentLocality", "DependentLocality", "Locality", "Province", "Postcode", "Country"
         };
 
         private static GlobalConfiguration CreateGlobalConfiguration()
@@ -204,7 +204,7 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
 
             configuration.AddPatternDefinition(CreatePatternDefinition("PremiseAndStreet", "BuildingNumber", "StreetType"));
             configuration.AddPatternDefinition(CreatePatternDefinition("Name", "Title"));
-            configuration.AddPatternDefinition(CreatePatternDefinition("Organisation", "Company"));
+            configuration.AddPatternDefinition(CreatePatternDefinition("Organisation", "Company", "Position", "Division"));
 
             // One context for each number of lines from one to ten; every line starts with the
             // same scores, and the line's tokens and the caller's hints tell the lines apart.
@@ -215,7 +215,7 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
                 {
                     initialLineContext.AddLineContext(lineNumber, new LineContextRule(new Dictionary<string, int?>
                     {
-                        { "Name", 20 }, { "Company", 20 }, { "PremiseAndStreet", 20 }, { "Locality", 40 }, { "Province", 20 }, { "Postcode", 20 }, { "Country", 40 }
+                        { "Name", 20 }, { "Company", 20 }, { "PremiseAndStreet", 20 }, { "DoubleDependentLocality", 40 }, { "DependentLocality", 40 }, { "Locality", 40 }, { "Province", 20 }, { "Postcode", 20 }, { "Country", 40 }
                     }));
                 }
 
@@ -226,7 +226,9 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
             configuration.DefaultLayoutName = "Global";
 
             configuration.AddPremiseAndStreetTransformationRule(CreatePremiseAndStreetRule());
+            configuration.AddPremiseAndStreetTransformationRule(CreateUnclassifiedThenPremiseAndStreetRule());
             configuration.AddNameTransformationRule(CreateNameRule());
+            configuration.AddNameTransformationRule(CreateNameWithoutTitleRule());
             configuration.AddOrganisationTransformationRule(CreateOrganisationRule());
             return configuration;
         }
@@ -300,6 +302,31 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
         }
 
         /// <summary>
+        /// A line of one to four words that stays unclassified ("Flat 2 rear"), then the building
+        /// number, street description and street type.
+        /// </summary>
+        private static Transformation CreateUnclassifiedThenPremiseAndStreetRule()
+        {
+            PatternItem[] words = Enumerable.Range(1, 4)
+                .Select(word => (PatternItem)new PatternToken(PatternOperator.AnyPatternName, PatternOperator.AnyPatternValue) { RegexCapturedGroupName = "w" + word, MetaCharacter = word > 1 ? PatternMetaCharacter.Optional : (PatternMetaCharacter?)null })
+                .ToArray();
+            PatternToken number = CreateToken("BuildingNumber", "N", "g1");
+            PatternToken description = CreateToken(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g2");
+            PatternToken type = CreateToken("StreetType", "T", "g3");
+            var matchLines = new PatternLine[]
+            {
+                new PremiseAndStreetPatternLine(words) { Classification = PatternOperator.UnclassifiedPatternName },
+                new PremiseAndStreetPatternLine(new PatternItem[] { number, description, type }) { Classification = "PremiseAndStreet" }
+            };
+            var outputLines = new[]
+            {
+                new Dictionary<string, PatternLine> { { "Building.Number", new PatternLine(number) } },
+                new Dictionary<string, PatternLine> { { "MajorStreet.Description", new PatternLine(description) }, { "MajorStreet.Type", new PatternLine(type) } }
+            };
+            return new Transformation(matchLines, outputLines, TransformType.Explicit, "Unclassified line, then number, description and type", 2);
+        }
+
+        /// <summary>
         /// Title, forename, surname: "Mr John Smith".
         /// </summary>
         private static Transformation CreateNameRule()
@@ -312,6 +339,20 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
                 new Dictionary<string, PatternLine> { { "Title", new PatternLine(title) }, { "Forenames", new PatternLine(forename) }, { "Surname", new PatternLine(surname) } }
             };
             return new Transformation(new[] { new PatternLine(title, forename, surname) }, outputLines, TransformType.Explicit, "Title, forename and surname", 1);
+        }
+
+        /// <summary>
+        /// Forename, surname: "Jane Doe".
+        /// </summary>
+        private static Transformation CreateNameWithoutTitleRule()
+        {
+            PatternToken forename = CreateToken(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g1");
+            PatternToken surname = CreateToken(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g2");
+            var outputLines = new[]
+            {
+                new Dictionary<string, PatternLine> { { "Forenames", new PatternLine(forename) }, { "Surname", new PatternLine(surname) } }
+            };
+            return new Transformation(new[] { new PatternLine(forename, surname) }, outputLines, TransformType.Explicit, "Forename and surname", 2);
         }
 
         /// <summary>

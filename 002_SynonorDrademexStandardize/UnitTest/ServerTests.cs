@@ -92,33 +92,63 @@ namespace UnitTest.Standalone
         [TestMethod]
         public void StandardiseReturnsTheStandardisedRecord()
         {
-            List<StandardizeResult> results;
+            // Two records that together use every field type, as the engine takes at most ten
+            // lines a record.
+            List<StandardizeResult> first, second;
             using (var client = Connect())
             {
-                results = client.standardise(new List<StandardizeField>
+                first = client.standardise(new List<StandardizeField>
                 {
                     Field("Mr John Smith", StandardizeDataType.Name),
                     Field("Acme Ltd", StandardizeDataType.Company),
-                    Field("10 Downing Street", StandardizeDataType.PremiseAndStreet),
+                    Field("10 Downing St", StandardizeDataType.Address),
+                    Field("Whitehall", StandardizeDataType.DoubleDependentLocality),
+                    Field("Westminster", StandardizeDataType.Address),
                     Field("London", StandardizeDataType.Locality),
+                    Field("Greater London", StandardizeDataType.Province),
                     Field("SW1A 2AA", StandardizeDataType.Postcode),
                     Field("GBR", StandardizeDataType.Country)
                 });
+                second = client.standardise(new List<StandardizeField>
+                {
+                    Field("Jane Doe", StandardizeDataType.Name),
+                    Field("Sales Director", StandardizeDataType.Position),
+                    Field("Marketing", StandardizeDataType.Division),
+                    Field("Flat 2 rear", StandardizeDataType.Unclassified),
+                    Field("5 High Road", StandardizeDataType.PremiseAndStreet),
+                    Field("Westminster", StandardizeDataType.DependentLocality),
+                    Field("SW1A 0AA", StandardizeDataType.Postcode)
+                });
             }
 
-            AssertResult(results, StandardizeResultDataType.Title, "PRECASED=Mr", "FULL=MISTER", "CASE_ADJUSTED_FULL=Mister");
-            AssertResult(results, StandardizeResultDataType.Forenames, "PRECASED=John");
-            AssertResult(results, StandardizeResultDataType.Surname, "PRECASED=Smith");
-            AssertResult(results, StandardizeResultDataType.Company, "PRECASED=Acme Ltd");
-            AssertResult(results, StandardizeResultDataType.BuildingNumber, "PRECASED=10");
-            AssertResult(results, StandardizeResultDataType.MajorStreetDescription, "PRECASED=Downing");
-            AssertResult(results, StandardizeResultDataType.MajorStreetType, "PRECASED=Street", "FULL=STREET", "CASE_ADJUSTED_FULL=Street");
-            AssertResult(results, StandardizeResultDataType.Locality, "PRECASED=London", "FULL=London");
-            AssertResult(results, StandardizeResultDataType.Postcode, "PRECASED=SW1A 2AA");
-            AssertResult(results, StandardizeResultDataType.Province, "FULL=Greater London", "Derived=Greater London");
-            AssertResult(results, StandardizeResultDataType.Country, "PRECASED=GBR");
-            AssertResult(results, StandardizeResultDataType.Country, "PRECASED=United Kingdom");
-            AssertResult(results, StandardizeResultDataType.CountryIso3, "PRECASED=GBR");
+            AssertResult(first, StandardizeResultDataType.Title, "PRECASED=Mr", "FULL=MISTER", "CASE_ADJUSTED_FULL=Mister");
+            AssertResult(first, StandardizeResultDataType.Forenames, "PRECASED=John");
+            AssertResult(first, StandardizeResultDataType.Surname, "PRECASED=Smith");
+            AssertResult(first, StandardizeResultDataType.Company, "PRECASED=Acme Ltd");
+            AssertResult(first, StandardizeResultDataType.BuildingNumber, "PRECASED=10");
+            AssertResult(first, StandardizeResultDataType.MajorStreetDescription, "PRECASED=Downing");
+            AssertResult(first, StandardizeResultDataType.MajorStreetType, "PRECASED=St", "FULL=STREET", "CASE_ADJUSTED_FULL=Street");
+            AssertResult(first, StandardizeResultDataType.DoubleDependentLocality, "PRECASED=Whitehall", "FULL=Whitehall");
+            AssertResult(first, StandardizeResultDataType.DependentLocality, "PRECASED=Westminster", "FULL=Westminster");
+            AssertResult(first, StandardizeResultDataType.Locality, "PRECASED=London", "FULL=London");
+            AssertResult(first, StandardizeResultDataType.Province, "PRECASED=Greater London", "FULL=Greater London");
+            AssertResult(first, StandardizeResultDataType.Postcode, "PRECASED=SW1A 2AA");
+            AssertResult(first, StandardizeResultDataType.Country, "PRECASED=GBR");
+            AssertResult(first, StandardizeResultDataType.Country, "PRECASED=United Kingdom");
+            AssertResult(first, StandardizeResultDataType.CountryIso3, "PRECASED=GBR");
+
+            AssertResult(second, StandardizeResultDataType.Name, "PRECASED=Jane Doe");
+            AssertResult(second, StandardizeResultDataType.Forenames, "PRECASED=Jane");
+            AssertResult(second, StandardizeResultDataType.Surname, "PRECASED=Doe");
+            AssertResult(second, StandardizeResultDataType.Position, "PRECASED=Sales Director");
+            AssertResult(second, StandardizeResultDataType.Division, "PRECASED=Marketing");
+            AssertResult(second, StandardizeResultDataType.BuildingNumber, "PRECASED=5");
+            AssertResult(second, StandardizeResultDataType.MajorStreetDescription, "PRECASED=High");
+            AssertResult(second, StandardizeResultDataType.MajorStreetType, "PRECASED=Road", "FULL=ROAD", "CASE_ADJUSTED_FULL=Road");
+            AssertResult(second, StandardizeResultDataType.DependentLocality, "PRECASED=Westminster", "FULL=Westminster");
+            AssertResult(second, StandardizeResultDataType.Locality, "FULL=London", "Derived=London");
+            AssertResult(second, StandardizeResultDataType.Province, "FULL=Greater London", "Derived=Greater London");
+            Assert.IsFalse(second.Any(r => r.Content.Values.Contains("Flat 2 rear")), "the line left unclassified is not reported");
         }
 
         [TestMethod]

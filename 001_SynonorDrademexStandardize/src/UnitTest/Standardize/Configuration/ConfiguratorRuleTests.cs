@@ -84,9 +84,9 @@ namespace UnitTest.Standardize.Configuration
             Assert.AreEqual("Smith", result.GetItem("Name.Surname").Single().Value);
 
             Configurator.SwapNameTransformationForCountry(rule, true, "GBR");
-            Assert.AreEqual(1, Reopen().GetEffectiveNameTransformationContainerForCountry("GBR").Transformations[rule.Key].ExecutionOrder);
+            Assert.AreEqual(2, Reopen().GetEffectiveNameTransformationContainerForCountry("GBR").Transformations[rule.Key].ExecutionOrder);
             Configurator.RemoveNameTransformationForCountry("GBR", rule.Key);
-            Assert.AreEqual(1, Reopen().GetEffectiveNameTransformationContainerForCountry("GBR").Transformations.Count);
+            Assert.AreEqual(2, Reopen().GetEffectiveNameTransformationContainerForCountry("GBR").Transformations.Count);
             Configurator.RevertNameTransformationForCountry("GBR");
 
             PatternToken position = Token("Position", "P", "g1");
@@ -132,7 +132,7 @@ namespace UnitTest.Standardize.Configuration
             Assert.IsTrue(Standardize("Downing Street", "London").EventList.Any(e => e.TypeId == 13));
 
             Configurator.RemovePremiseAndStreetTransformationForGlobal(rule.Key);
-            Assert.AreEqual(1, Reopen().GlobalEffectivePremiseAndStreetTransformationContainer.Transformations.Count);
+            Assert.AreEqual(2, Reopen().GlobalEffectivePremiseAndStreetTransformationContainer.Transformations.Count);
         }
 
         [TestMethod]
@@ -145,7 +145,7 @@ namespace UnitTest.Standardize.Configuration
             Configurator.RevertPremiseAndStreetContainersForCountry("GBR");
             Configurator reopened = Reopen();
             Assert.AreEqual(0, reopened.GetEffectivePremiseAndStreetManipulationContainerForCountry("GBR").Manipulations.Count);
-            Assert.AreEqual(1, reopened.GetEffectivePremiseAndStreetTransformationContainerForCountry("GBR").Transformations.Count);
+            Assert.AreEqual(2, reopened.GetEffectivePremiseAndStreetTransformationContainerForCountry("GBR").Transformations.Count);
 
             Configurator.AddPremiseAndStreetManipulationForGlobal(joinNumber);
             Configurator.RemovePremiseAndStreetManipulationForGlobal(joinNumber.Key);

@@ -29,7 +29,7 @@ namespace UnitTest.Standardize.Configuration
             Assert.IsTrue(Configurator.GlobalEffectiveLineClassification.ContainsKey("Locality"));
             Assert.IsTrue(Configurator.GlobalEffectivePatternDefinitionContainer.PatternDefinitions.ContainsKey("Organisation"));
             Assert.AreEqual(10, Configurator.GlobalEffectiveInitialLineContextContainer.InitialLineContexts.Count);
-            Assert.AreEqual(1, Configurator.GlobalEffectivePremiseAndStreetTransformationContainer.Transformations.Count);
+            Assert.AreEqual(2, Configurator.GlobalEffectivePremiseAndStreetTransformationContainer.Transformations.Count);
             Assert.AreEqual("Global", Configurator.GlobalEffectiveDefaultLayoutFormat.Name);
             Assert.AreEqual("GBR", Configurator.GetCountryConfiguration("GBR").DefaultLayoutName);
             Assert.IsTrue(Configurator.IsCountryConfigurationAvailable("GBR"));

@@ -203,16 +203,16 @@ namespace UnitTest.Standardize.Standardization
         [TestMethod]
         public void DeriveTheGazetteerBestFit()
         {
-            IStandardizeResult result = Process("10 Downing Street", "Westminster", "UK");
+            IStandardizeResult result = Process("10 Downing Street", "Whitehall", "UK");
 
             result.DeriveGazetteerBestFit("Postcode");
-            Assert.AreEqual("SW1A 0AA", result.GetLine("Postcode").Single().Value);
-            Assert.AreEqual("SW1A 0AA", result.GetItem("Postcode.Postcode").Single().Value);
+            Assert.AreEqual("SW1A 2AA", result.GetLine("Postcode").Single().Value);
+            Assert.AreEqual("SW1A 2AA", result.GetItem("Postcode.Postcode").Single().Value);
             Assert.AreEqual(0, result.GetLine("Province").Count);
 
             result.DeriveGazetteerBestFit();
             Assert.AreEqual("Greater London", result.GetLine("Province").Single().Value);
-            AssertEvents(result, 33, 12, 48, 136, 137);
+            AssertEvents(result, 33, 12, 48, 136, 139, 138, 137);
         }
 
         [TestMethod]
