@@ -225,8 +225,8 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
             configuration.AddLayoutFormat(CreateGlobalLayout());
             configuration.DefaultLayoutName = "Global";
 
-            configuration.AddPremiseAndStreetTransformationRule(CreatePremiseAndStreetRule());
-            configuration.AddPremiseAndStreetTransformationRule(CreateUnclassifiedThenPremiseAndStreetRule());
+            configuration.AddPremiseAndStreetTransformationRule(CreatePremiseAndStreetRule("Number, description and type", 1));
+            configuration.AddPremiseAndStreetTransformationRule(CreatePremiseAndStreetRule("Unclassified line, then number, description and type", 2, CreateUnclassifiedLine()));
             configuration.AddNameTransformationRule(CreateNameRule());
             configuration.AddNameTransformationRule(CreateNameWithoutTitleRule());
             configuration.AddOrganisationTransformationRule(CreateOrganisationRule());
@@ -285,45 +285,32 @@ namespace Synonor.Drademex.Standardize.Knowledgebase
         }
 
         /// <summary>
-        /// Building number, street description, street type: "10 Downing Street".
+        /// Building number, street description, street type: "10 Downing Street", below the given
+        /// lines.
         /// </summary>
-        private static Transformation CreatePremiseAndStreetRule()
+        private static Transformation CreatePremiseAndStreetRule(string description, int executionOrder, params PatternLine[] linesAbove)
         {
             PatternToken number = CreateToken("BuildingNumber", "N", "g1");
-            PatternToken description = CreateToken(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g2");
+            PatternToken streetDescription = CreateToken(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g2");
             PatternToken type = CreateToken("StreetType", "T", "g3");
-            var matchLine = new PremiseAndStreetPatternLine(new PatternItem[] { number, description, type }) { Classification = "PremiseAndStreet" };
+            var matchLine = new PremiseAndStreetPatternLine(new PatternItem[] { number, streetDescription, type }) { Classification = "PremiseAndStreet" };
             var outputLines = new[]
             {
                 new Dictionary<string, PatternLine> { { "Building.Number", new PatternLine(number) } },
-                new Dictionary<string, PatternLine> { { "MajorStreet.Description", new PatternLine(description) }, { "MajorStreet.Type", new PatternLine(type) } }
+                new Dictionary<string, PatternLine> { { "MajorStreet.Description", new PatternLine(streetDescription) }, { "MajorStreet.Type", new PatternLine(type) } }
             };
-            return new Transformation(new PatternLine[] { matchLine }, outputLines, TransformType.Explicit, "Number, description and type", 1);
+            return new Transformation(linesAbove.Append(matchLine).ToArray(), outputLines, TransformType.Explicit, description, executionOrder);
         }
 
         /// <summary>
-        /// A line of one to four words that stays unclassified ("Flat 2 rear"), then the building
-        /// number, street description and street type.
+        /// A line of one to four words that stays unclassified ("Flat 2 rear").
         /// </summary>
-        private static Transformation CreateUnclassifiedThenPremiseAndStreetRule()
+        private static PatternLine CreateUnclassifiedLine()
         {
             PatternItem[] words = Enumerable.Range(1, 4)
                 .Select(word => (PatternItem)new PatternToken(PatternOperator.AnyPatternName, PatternOperator.AnyPatternValue) { RegexCapturedGroupName = "w" + word, MetaCharacter = word > 1 ? PatternMetaCharacter.Optional : (PatternMetaCharacter?)null })
                 .ToArray();
-            PatternToken number = CreateToken("BuildingNumber", "N", "g1");
-            PatternToken description = CreateToken(PatternOperator.UnclassifiedPatternName, PatternOperator.UnclassifiedPatternValue, "g2");
-            PatternToken type = CreateToken("StreetType", "T", "g3");
-            var matchLines = new PatternLine[]
-            {
-                new PremiseAndStreetPatternLine(words) { Classification = PatternOperator.UnclassifiedPatternName },
-                new PremiseAndStreetPatternLine(new PatternItem[] { number, description, type }) { Classification = "PremiseAndStreet" }
-            };
-            var outputLines = new[]
-            {
-                new Dictionary<string, PatternLine> { { "Building.Number", new PatternLine(number) } },
-                new Dictionary<string, PatternLine> { { "MajorStreet.Description", new PatternLine(description) }, { "MajorStreet.Type", new PatternLine(type) } }
-            };
-            return new Transformation(matchLines, outputLines, TransformType.Explicit, "Unclassified line, then number, description and type", 2);
+            return new PremiseAndStreetPatternLine(words) { Classification = PatternOperator.UnclassifiedPatternName };
         }
 
         /// <summary>
