@@ -75,18 +75,17 @@ namespace Synonor.Drademex.Standardize.Formatting
         /// </summary>
         private static readonly List<IFormatEvent> _defaultEvents = GetDefaultEventList();
         /// <summary>
-        /// Static and replaced by each engine constructor, so all engines share whichever event
-        /// lookup was created last.
+        /// Created by the engine constructor; each engine has its own event lookup.
         /// </summary>
-        private static Dictionary<int, IFormatEvent> _eventLookUp;
+        private Dictionary<int, IFormatEvent> _eventLookUp;
         private static readonly FormatLayoutValidator _validator = new FormatLayoutValidator();
         private readonly ILog _log = LogManager.GetLogger(typeof(FormatEngine));
         private List<FormatSession> _sessions = new List<FormatSession>();
         /// <summary>
-        /// Static and recreated by each engine constructor with case-insensitive country keys, so
-        /// all engines share the layouts of the most recently constructed one.
+        /// Created by the engine constructor with case-insensitive country keys; each engine has
+        /// its own layouts.
         /// </summary>
-        private static Dictionary<string, FormatConfiguration> _defaultLayoutList;
+        private Dictionary<string, FormatConfiguration> _defaultLayoutList;
 
         #region Constructors
         /// <summary>
@@ -129,8 +128,8 @@ namespace Synonor.Drademex.Standardize.Formatting
 
         #region Internal
         /// <summary>
-        /// Returns the shared dictionary itself, not a copy, so adding through this property
-        /// changes the lookup for every engine.
+        /// Returns the engine's dictionary itself, not a copy, so adding through this property
+        /// changes the lookup for this engine.
         /// </summary>
         internal IDictionary<int, IFormatEvent> FormatSeverityEvents
         {
@@ -294,7 +293,7 @@ namespace Synonor.Drademex.Standardize.Formatting
             };
         }
 
-        private static void UpdateDefaultLayout(string formatCountry, string defaultLayout,
+        private void UpdateDefaultLayout(string formatCountry, string defaultLayout,
             IEnumerable<IFormatLayout> layouts)
         {
             // Every layout is validated before anything is stored, so one invalid layout leaves
