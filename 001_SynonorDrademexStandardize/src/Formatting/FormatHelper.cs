@@ -162,10 +162,9 @@ namespace Synonor.Drademex.Standardize.Formatting
                     {
                         string section = split[1].Trim(); // trim is necessary because the standardize result has the name as "PremiseAndStreet. PremiseLeadingNumber"
                         newName = PremiseAndStreetName + Dot + section;
-                        // The suffix is cut using the length of the rebuilt name. Because the
-                        // trimmed section is shorter than the original, the suffix can keep part
-                        // of the original name.
-                        suffix = name.Substring(newName.Length);
+                        // The suffix is the part of the original name that follows the section.
+                        int sectionStart = name.IndexOf(section, name.IndexOf(Dot, StringComparison.Ordinal), StringComparison.Ordinal);
+                        suffix = name.Substring(sectionStart + section.Length);
                     }
                     else
                     {
