@@ -50,7 +50,7 @@ namespace Synonor.Drademex.Standardize.Formatting
         /// <summary>
         /// The format engine
         /// </summary>
-        private static FormatEngine _engine;
+        private FormatEngine _engine;
 
         /// <summary>
         /// The is collect event detail
@@ -138,8 +138,7 @@ namespace Synonor.Drademex.Standardize.Formatting
             {
                 throw new ArgumentNullException("engine");
             }
-            // The engine is stored in a static field, so creating a second session replaces the
-            // engine that every existing session and the static helpers read.
+            // Each session keeps its own engine, which its members and helpers read.
             _engine = engine;
             // Country codes used as nomination keys match case-insensitively; the "@ALL@" key
             // shares this dictionary.
@@ -522,7 +521,7 @@ namespace Synonor.Drademex.Standardize.Formatting
         /// </summary>
         /// <param name="countryCode">The country code.</param>
         /// <returns>True if available; false otherwise</returns>
-        private static bool IsCountryConfigAvailable(string countryCode)
+        private bool IsCountryConfigAvailable(string countryCode)
         {
             return _engine.FormatConfigurations.ContainsKey(countryCode);
         }
@@ -538,7 +537,7 @@ namespace Synonor.Drademex.Standardize.Formatting
         /// or
         /// Format Session:  + Resources.NominatedLocalLayoutNotFoundMessage
         /// </exception>
-        private static string GetLayoutFormat(string countryCode, string layoutName)
+        private string GetLayoutFormat(string countryCode, string layoutName)
         {
             IFormatConfiguration configuration;
 
@@ -567,7 +566,7 @@ namespace Synonor.Drademex.Standardize.Formatting
         /// <param name="layoutName">Name of the layout.</param>
         /// <returns>Assiciated layout</returns>
         /// <exception cref="Synonor.Drademex.Standardize.Formatting.FormatOperationException">Format Session:  + Resources.NominatedLayoutNotFoundMessage</exception>
-        private static string GetLayoutForAllCountries(string layoutName)
+        private string GetLayoutForAllCountries(string layoutName)
         {
             // Takes the first configuration that has a matching layout name; the order depends on
             // how the engine's dictionary enumerates.
