@@ -52,7 +52,7 @@ namespace Synonor.Drademex.Standardize.Model
         internal static PropertyInfo GetProperty<T>(Expression<Func<T, object>> expression)
         {
             // With Func<T, object>, a value-type property is wrapped in a Convert node, so its
-            // body is not a MemberAccess and this throws.
+            // body is unwrapped to the inner MemberAccess below.
             Expression body = expression;
             if (body is LambdaExpression)
             {
@@ -60,6 +60,11 @@ namespace Synonor.Drademex.Standardize.Model
             }
 
             PropertyInfo propertyInfo = null;
+            if (body.NodeType == ExpressionType.Convert)
+            {
+                body = ((UnaryExpression)body).Operand;
+            }
+
             if (body.NodeType == ExpressionType.MemberAccess)
             {
                 propertyInfo = ((MemberExpression)body).Member as PropertyInfo;
