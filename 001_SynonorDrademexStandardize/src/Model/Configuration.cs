@@ -1946,18 +1946,17 @@ namespace Synonor.Drademex.Standardize.Model
             bool excludeFlag = false;
 
             // Tracking New Execution Order
-            int newExecutionOrder = 0;
+            List<int> excludedOrders = new List<int>();
 
             // Apply manipulation rule
             foreach (Manipulation parentManipulation in parentManipulationContainer.Manipulations.Values)
             {
-                // Excluded rules are skipped, and the order of the last excluded rule is
-                // remembered. Only that one value drives the renumbering below. With two
-                // exclusions, rules above the last one still drop by exactly one.
+                // Excluded rules are skipped, and the order of every excluded rule is
+                // remembered for the renumbering below.
                 if (excludedKeys != null && Array.Exists(excludedKeys, element => element == parentManipulation.Key))
                 {
                     excludeFlag = true;
-                    newExecutionOrder = parentManipulation.ExecutionOrder;
+                    excludedOrders.Add(parentManipulation.ExecutionOrder);
                     continue;
                 }
 
@@ -1976,8 +1975,8 @@ namespace Synonor.Drademex.Standardize.Model
                 // This closes the gap left by an exclusion. For example, parent orders 1, 2, 3, 4
                 // with the rule at 2 excluded give copies at 1, 3, 4, which become 1, 2, 3. Rules
                 // below the excluded order keep their numbers.
-                if (excludeFlag && entry.Value.ExecutionOrder > newExecutionOrder)
-                { entry.Value.ExecutionOrder--; }
+                if (excludeFlag)
+                { entry.Value.ExecutionOrder -= excludedOrders.Count(order => order < entry.Value.ExecutionOrder); }
             }
         }
 
@@ -2026,17 +2025,17 @@ namespace Synonor.Drademex.Standardize.Model
             bool excludeFlag = false;
 
             // Tracking New Execution Order
-            int newExecutionOrder = 0;
+            List<int> excludedOrders = new List<int>();
 
             // Apply transformation rule
             foreach (Transformation parentTransformation in parentTransformationContainer.Transformations.Values)
             {
-                // Only the order of the last excluded transformation is kept, and each later rule
-                // moves down by exactly one.
+                // The order of every excluded transformation is kept, and each later rule
+                // moves down by the number of excluded rules before it.
                 if (excludedKeys != null && Array.Exists(excludedKeys, element => element == parentTransformation.Key))
                 {
                     excludeFlag = true;
-                    newExecutionOrder = parentTransformation.ExecutionOrder;
+                    excludedOrders.Add(parentTransformation.ExecutionOrder);
                     continue;
                 }
 
@@ -2053,8 +2052,8 @@ namespace Synonor.Drademex.Standardize.Model
             foreach (KeyValuePair<string, Transformation> entry in transformationContainer.Transformations)
             {
                 // Example: orders 1, 2, 3 with 1 excluded become 1, 2 for the remaining two rules.
-                if (excludeFlag && entry.Value.ExecutionOrder > newExecutionOrder)
-                { entry.Value.ExecutionOrder--; }
+                if (excludeFlag)
+                { entry.Value.ExecutionOrder -= excludedOrders.Count(order => order < entry.Value.ExecutionOrder); }
             }
         }
 
