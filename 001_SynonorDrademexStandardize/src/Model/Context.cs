@@ -41,7 +41,7 @@ namespace Synonor.Drademex.Standardize.Model
 		private readonly object _configurationLoadLock = new object();
 		private readonly object _countryDetailListLock = new object();
 		private readonly object _tokenLookupForGlobalLock = new object();
-		private readonly object _tokenLookupByCountryLock = new object();
+		private readonly object _tokenLookupByCountryLock;
 		private readonly object _tokenLookupByLanguageLock = new object();
 		private readonly object _countrySpottingResourceLock = new object();
 		private readonly object _gazetteerResourceLock = new object();
@@ -62,6 +62,7 @@ namespace Synonor.Drademex.Standardize.Model
 			_provider = dalProvider;
 			_countrySpottingLookups = new CountrySpottingLookupResourceLoader(_provider);
 			_tokenLookups = new Dictionary<string, Dictionary<string, TokenResource>>();
+			_tokenLookupByCountryLock = _tokenLookupByLanguageLock;
 			_countryGazetteerResources = new Dictionary<string, IDictionary<string, GazetteerResource>>();
 		}
 
@@ -79,7 +80,11 @@ namespace Synonor.Drademex.Standardize.Model
 				lock (_propertyReadLock)
 				{
 					if (_globalConfiguration == null)
+					{
 						_globalConfiguration = _provider.GlobalConfiguration;
+						if (_globalConfiguration != null)
+							_globalConfiguration.Context = this;
+					}
 
 					return _globalConfiguration;
 				}
@@ -179,8 +184,8 @@ namespace Synonor.Drademex.Standardize.Model
 			{
 				#region Load Global Configuration
 
-				// This load uses a different lock from the GlobalConfiguration property, and only
-				// this path sets Context on the global configuration.
+				// This load uses a different lock from the GlobalConfiguration property; both set
+				// Context on the global configuration they load.
 				if (_globalConfiguration == null)
 				{
 					_globalConfiguration = _provider.GlobalConfiguration;
@@ -354,7 +359,7 @@ namespace Synonor.Drademex.Standardize.Model
 		/// <returns>Returns  token lookups for Country Resource. </returns>
 		internal TokenResource LoadSpecializedCountryLookups(string countryName, string tokenResourceName)
 		{
-			// Country lookups use a different lock from language lookups although both change the
+			// Country lookups share the language lookups lock because both change the
 			// shared _tokenLookups dictionary.
 			lock (_tokenLookupByCountryLock)
 			{
