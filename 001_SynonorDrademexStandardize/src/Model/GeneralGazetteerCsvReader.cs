@@ -127,8 +127,16 @@ namespace Synonor.Drademex.Standardize.Model
                 }
 
                 var lookups = ReadFromFile(filePath, filemapping.Value, validationResults);
-                // Add throws ArgumentException if two mappings give the same gazetteer name.
-                gazetteerLookups.Add(filemapping.Value, lookups.Values.ToList());
+                // Mappings that give the same gazetteer name have their lookups merged.
+                IEnumerable<LinkedGazetteerLookup> existingLookups;
+                if (gazetteerLookups.TryGetValue(filemapping.Value, out existingLookups))
+                {
+                    gazetteerLookups[filemapping.Value] = existingLookups.Concat(lookups.Values).ToList();
+                }
+                else
+                {
+                    gazetteerLookups.Add(filemapping.Value, lookups.Values.ToList());
+                }
             }
 
             results = validationResults;
@@ -513,7 +521,7 @@ namespace Synonor.Drademex.Standardize.Model
         {
             // This check must come first. Every later validator indexes values up to AliasesIndex
             // without bounds checks.
-            if (values.Count < TotalColumns)
+            if (values.Count < TotalColumns + (hasValidExtendedHeader ? ExtendedHeaderList.Count : 0))
             {
                 result = new CsvValidationResult
                 {
