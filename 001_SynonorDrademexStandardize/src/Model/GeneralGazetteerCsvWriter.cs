@@ -78,8 +78,8 @@ namespace Synonor.Drademex.Standardize.Model
         /// <param name="message">The message.</param>
         private static void AppendMessage(string filePath, string message)
         {
-            // Opened in append mode, so an existing file at the path gains these rows after its
-            // old content instead of being replaced. Written as UTF-8.
+            // Opened in append mode; WriteToFile deletes an existing file at the path first, so
+            // the export starts a fresh file. Written as UTF-8.
             using (StreamWriter writer = new StreamWriter(filePath, true, Encoding.UTF8))
             {
                 writer.Write(message);
@@ -141,6 +141,7 @@ namespace Synonor.Drademex.Standardize.Model
         /// <param name="lookups">The lookups.</param>
         private void WriteToFile(string filePath, bool hasHeader, IEnumerable<LinkedGazetteerLookup> lookups)
         {
+            File.Delete(filePath);
             var builder = new StringBuilder();
 
             if (hasHeader)
