@@ -6,7 +6,7 @@ namespace Synonor.Drademex.Standardize.Model.Validator
     internal class LanguageValidator : BaseValidator<Language>
     {
         /// <summary>
-        /// Shared across calls. The exists checks add to whatever the last Validate call left, so
+        /// Shared across calls. The not-exists check adds to whatever the last Validate call left, so
         /// earlier errors can be thrown again.
         /// </summary>
         private ValidationResult _validationResult = new ValidationResult();
@@ -66,6 +66,8 @@ namespace Synonor.Drademex.Standardize.Model.Validator
         /// <param name="languageName">Specifies the language to check.</param>
         internal void ValidateLanguageExists(string languageName)
         {
+            _validationResult = new ValidationResult();
+
             if (!this.Context.CountryBinding.Languages.Where(e => e.Name.Equals(languageName, StringComparison.OrdinalIgnoreCase)).Any())
             {
                 _validationResult.AddError("Language not exists.");
