@@ -50,7 +50,8 @@ namespace Synonor.Drademex.Standardize.Model.Validator.ModelValidator
             var existingEvent = Context.DescriptiveEventGroup.DescriptiveEvents.Values.FirstOrDefault(
                 delegate (DescriptiveEvent descriptiveEvent)
                 {
-                    return string.Compare(descriptiveEvent.Description, value.Description, StringComparison.OrdinalIgnoreCase) == 0;
+                    return descriptiveEvent.Number != value.Number
+                        && string.Compare(descriptiveEvent.Description, value.Description, StringComparison.OrdinalIgnoreCase) == 0;
                 });
 
             // A match on the same Number is the event itself being edited, so it is not counted as
