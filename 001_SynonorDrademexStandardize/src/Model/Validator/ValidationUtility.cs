@@ -72,7 +72,7 @@ namespace Synonor.Drademex.Standardize.Model.Validator
 
             // The invalid characters are placed inside a character class, so a name fails if it
             // holds any one of them anywhere.
-            string invalidVldFileName = System.String.Concat(@"[", _invalidFileNameCharactersInString, @"]+");
+            string invalidVldFileName = System.String.Concat(@"[", Regex.Escape(_invalidFileNameCharactersInString), @"]+");
             bool isFileAndExtnValidated = !Regex.IsMatch(name, invalidVldFileName);
             // The reserved device names are compared in upper case, so "con" and "Con" are
             // rejected like "CON". Only the exact name is compared, so "CON.txt" is not caught
