@@ -248,14 +248,13 @@ namespace Synonor.Drademex.Standardize.Standardization
                 throw new ArgumentException("elementName is null or empty.", "elementName");
             }
 
-            if (!elementName.StartsWith(this.Name, StringComparison.OrdinalIgnoreCase))
+            if (!elementName.StartsWith(this.Name, StringComparison.OrdinalIgnoreCase) || elementName.Length <= this.Name.Length)
             {
                 return null;
             }
 
             List<string> values = new List<string>();
-            // This assumes elementName continues past this.Name with a separator. If elementName
-            // equals this.Name exactly, Substring throws ArgumentOutOfRangeException.
+            // This assumes elementName continues past this.Name with a separator.
             string lazyTag = elementName.Substring(this.Name.Length + 1);
             foreach (TransformationValue tv in this._transformationValues.Keys)
             {
@@ -328,7 +327,7 @@ namespace Synonor.Drademex.Standardize.Standardization
                     // The search is limited to prev.Length characters starting at current, so it
                     // succeeds only when prev sits exactly at current. Characters that do not
                     // match, such as spaces, are copied one by one.
-                    if (currentValue.IndexOf(prev, current, prev.Length, StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (prev.Length <= currentValue.Length - current && currentValue.IndexOf(prev, current, prev.Length, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         builder.Append(current2);
                         // current moves past the old text while the replacement may differ in
