@@ -213,7 +213,7 @@ namespace Synonor.Drademex.Standardize.Standardization
             // TwoDigitYearMax is changed below.
             var cultureInfo = new CultureInfo(CultureInfo.InvariantCulture.Name);
 
-            if (inputDateFormat.Count(x => x.Equals('y')).Equals(2))
+            if (inputDateFormat.Count(x => x.Equals('y')) < 3)
             {
                 // Two-digit years map into the century before the break. With CenturyBreak 21,
                 // TwoDigitYearMax is 2099, so "05" parses as 2005. With 20 it is 1999, so "05"
