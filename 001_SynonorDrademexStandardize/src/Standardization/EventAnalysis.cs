@@ -363,9 +363,9 @@ namespace Synonor.Drademex.Standardize.Standardization
                     htmlFilePath = Path.Combine(filePath, htmlFilename + ".html");
                     if (File.Exists(htmlFilePath))
                     {
-                        // If the adopted name exists, the next round starts from the postfix digit
-                        // read from the last character of the name.
-                        postFix = int.Parse(htmlFilename.LastOrDefault().ToString(CultureInfo.InvariantCulture));
+                        // If the adopted name exists, the next round starts from the number after
+                        // the name's last underscore, so the counter moves past it.
+                        postFix = int.Parse(htmlFilename.Substring(htmlFilename.LastIndexOf('_') + 1), CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -380,7 +380,7 @@ namespace Synonor.Drademex.Standardize.Standardization
                     xmlFilePath = Path.Combine(filePath, xmlFilename + ".xml");
                     if (File.Exists(xmlFilePath))
                     {
-                        postFix = int.Parse(xmlFilename.LastOrDefault().ToString(CultureInfo.InvariantCulture));
+                        postFix = int.Parse(xmlFilename.Substring(xmlFilename.LastIndexOf('_') + 1), CultureInfo.InvariantCulture);
                     }
                     else
                     {
