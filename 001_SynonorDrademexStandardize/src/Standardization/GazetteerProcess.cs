@@ -439,7 +439,7 @@ namespace Synonor.Drademex.Standardize.Standardization
 
                     TryAddDeriveGazetteer(workInProgress, firstBestFit, foundTokens);
 
-                    var firstPostcode = firstBestFit.GazetteerLookup.Postcodes[0];
+                    var firstPostcode = firstBestFit.GazetteerLookup.Postcodes.FirstOrDefault();
 
                     if (!possibleBestFits.Any(bestFit => !bestFit.GazetteerLookup.Postcodes.Count.Equals(1) || !firstPostcode.Equals(bestFit.GazetteerLookup.Postcodes[0])))
                     {
