@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
@@ -56,9 +57,10 @@ namespace Synonor.Drademex.Standardize.Standardization
                 chosenToken = tokens.LastOrDefault();
                 string tokenContent = chosenToken.Content;
 
-                // Replace removes every occurrence of the token text, not only the chosen one,
-                // including occurrences inside other words.
-                string newLineContent = countryLineContent.Replace(tokenContent, string.Empty);
+                // Only the right-most occurrence of the token text that stands as whole words is
+                // removed, so other occurrences and other words are left intact.
+                int tokenIndex = FindTokenIndex(countryLineContent, tokenContent);
+                string newLineContent = tokenIndex >= 0 ? countryLineContent.Remove(tokenIndex, tokenContent.Length) : countryLineContent;
                 // Removing the name can leave separators at the line's ends, which this trims.
                 newLineContent = TokenizationHelper.TrimWordSeperator(newLineContent);
                 workInProgress.SetLineContent(countryLine.Value, newLineContent);
@@ -73,6 +75,24 @@ namespace Synonor.Drademex.Standardize.Standardization
             _logHelper.AppendLine(chosenToken);
 
             return workInProgress;
+        }
+
+        private static int FindTokenIndex(string line, string content)
+        {
+            int found = -1;
+            int last = -1;
+            for (int i = line.IndexOf(content, StringComparison.Ordinal); i >= 0; i = line.IndexOf(content, i + 1, StringComparison.Ordinal))
+            {
+                last = i;
+                int end = i + content.Length;
+                bool startsWord = i == 0 || !char.IsLetterOrDigit(line[i - 1]);
+                bool endsWord = end == line.Length || !char.IsLetterOrDigit(line[end]);
+                if (startsWord && endsWord)
+                {
+                    found = i;
+                }
+            }
+            return found >= 0 ? found : last;
         }
 
         internal override void PostExecute(INonContextResource nonContextResource, Model.IConfiguration configuration, IStandardizeTransactionInput transactionInput, IStandardizeWorkInProgress workInProgress)
