@@ -255,8 +255,13 @@ namespace Synonor.Drademex.Standardize.Standardization
 
         private static int GetPoscodeLineProbability(LineClassificationNode lineWithHighestProbability)
         {
-            // The indexer expects a "Postcode" entry on the chosen line.
-            return lineWithHighestProbability.GetLineClassificationProbability()[PostcodeClassificationName];
+            // A chosen line without a "Postcode" entry counts as zero.
+            int lineProbability;
+            if (lineWithHighestProbability.GetLineClassificationProbability().TryGetValue(PostcodeClassificationName, out lineProbability))
+            {
+                return lineProbability;
+            }
+            return 0;
         }
 
         private static int GetFinalPostcodeProbability(LineClassificationNode lineWithHighestProbability, int tokenProbability)
