@@ -650,7 +650,7 @@ namespace Synonor.Drademex.Standardize.Standardization
             }
             else
             {
-                if (sourceEndIndex > sourceStartIndex + 1)
+                if (sourceEndIndex > sourceStartIndex)
                 {
                     content = referenceToken.Content + " " + sourceLine.GetContent(sourceStartIndex + 1, sourceEndIndex);
                 }
@@ -790,19 +790,18 @@ namespace Synonor.Drademex.Standardize.Standardization
             List<uint> removedLinenNumbers = lineRemovedChanges.ToList();
             List<uint> addedLineNumbers = lineAddedChanges.ToList();
             // Every number at or above the lowest added line moves up by the number of added
-            // lines. Then the added numbers are inserted. Example: scope {0,1,2} with line 1 added
-            // becomes {0,2,3} plus 1, which is {0,1,2,3}.
+            // lines at or below its new position. Then the added numbers are inserted. Example:
+            // scope {0,1,2} with line 1 added becomes {0,2,3} plus 1, which is {0,1,2,3}.
             if (addedLineNumbers.Any())
             {
                 uint minLineNumberOfAddedLine = addedLineNumbers.Min();
-                uint newLineCount = (uint)addedLineNumbers.Count();
 
                 // shift outdated line numbers in the newLineNumbers;
                 List<uint> outdatedLineNumbers = newLineNumbers.Where(e => e >= minLineNumberOfAddedLine).ToList();
                 // List.Remove drops only the first equal value, so duplicate numbers are handled
                 // one at a time.
                 outdatedLineNumbers.ForEach(outdatedLineNumber => newLineNumbers.Remove(outdatedLineNumber));
-                IEnumerable<uint> incorectLineNumbers = outdatedLineNumbers.Select(outdatedLineNumber => outdatedLineNumber + newLineCount);
+                IEnumerable<uint> incorectLineNumbers = outdatedLineNumbers.Select(outdatedLineNumber => ShiftAboveAddedLines(outdatedLineNumber, addedLineNumbers));
                 newLineNumbers.AddRange(incorectLineNumbers);
 
                 // add new line numbers to the newLineNumbers;
@@ -812,18 +811,17 @@ namespace Synonor.Drademex.Standardize.Standardization
                 newLineNumbers.Sort();
             }
 
-            // Numbers above the highest removed line move down by the count of removed lines, and
+            // Numbers above a removed line move down by the count of removed lines below them, and
             // then the removed numbers are dropped. Example: {0,1,2,3} with line 2 removed becomes
             // {0,1,2,2}, then {0,1,2}.
             if (removedLinenNumbers.Any())
             {
-                uint maxLineNumberOfRemovedLine = removedLinenNumbers.Max();
-                uint removedLineCount = (uint)removedLinenNumbers.Count;
+                uint minLineNumberOfRemovedLine = removedLinenNumbers.Min();
 
                 // remove outdated line numbers of the newLineNumbers;
-                List<uint> outdatedLineNumbers = newLineNumbers.Where(e => e > maxLineNumberOfRemovedLine).ToList();
+                List<uint> outdatedLineNumbers = newLineNumbers.Where(e => e > minLineNumberOfRemovedLine && !removedLinenNumbers.Contains(e)).ToList();
                 outdatedLineNumbers.ForEach(outdatedLineNumber => newLineNumbers.Remove(outdatedLineNumber));
-                IEnumerable<uint> correctedLineNumbers = outdatedLineNumbers.Select(outdatedLineNumber => outdatedLineNumber - removedLineCount);
+                IEnumerable<uint> correctedLineNumbers = outdatedLineNumbers.Select(outdatedLineNumber => outdatedLineNumber - (uint)removedLinenNumbers.Count(r => r < outdatedLineNumber));
                 newLineNumbers.AddRange(correctedLineNumbers);
 
                 // remove removed line numbers of the newLineNumbers;
@@ -834,6 +832,19 @@ namespace Synonor.Drademex.Standardize.Standardization
             }
 
             return newLineNumbers.AsEnumerable();
+        }
+
+        private static uint ShiftAboveAddedLines(uint lineNumber, List<uint> addedLineNumbers)
+        {
+            foreach (uint addedLineNumber in addedLineNumbers.OrderBy(e => e))
+            {
+                if (addedLineNumber <= lineNumber)
+                {
+                    lineNumber++;
+                }
+            }
+
+            return lineNumber;
         }
 
         /// <summary>
