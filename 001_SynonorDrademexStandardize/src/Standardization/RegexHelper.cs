@@ -59,17 +59,10 @@ namespace Synonor.Drademex.Standardize.Standardization
         private static Regex GetRegex(string pattern)
         {
             Regex regex;
-            // This read happens outside the lock while another thread may be adding to the
-            // Dictionary.
-            if (_regexObjects.TryGetValue(pattern, out regex))
-            {
-                return regex;
-            }
-
             lock (_lock)
             {
-                // Checked again inside the lock so that two threads missing the cache at the same
-                // time do not both call Add, which would throw on the second.
+                // Read inside the lock, because another thread may be adding to the Dictionary;
+                // this also keeps two threads that miss the cache from both calling Add.
                 if (_regexObjects.TryGetValue(pattern, out regex))
                 {
                     return regex;
