@@ -284,11 +284,12 @@ namespace Synonor.Drademex.Standardize.Standardization
             // they are added to the result after the processing events.
             foreach (Event eventToProcess in _eventList)
             {
-                // An unknown event ID is only logged; the indexer on the next line will still
-                // throw KeyNotFoundException for it.
+                // An unknown event ID is only logged and then skipped, so it is not added to the
+                // result.
                 if (!_session.EngineContext.DescriptiveEventGroup.DescriptiveEvents.ContainsKey((uint)eventToProcess))
                 {
                     _log.Warn("Application trying to raise an event that does not exists! ID: " + (uint)eventToProcess);
+                    continue;
                 }
                 var descriptiveEvent = _session.EngineContext.DescriptiveEventGroup.DescriptiveEvents[(uint)eventToProcess];
                 var standEvent = new StandardizeEvent
