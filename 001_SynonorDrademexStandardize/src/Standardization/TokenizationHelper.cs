@@ -349,7 +349,7 @@ namespace Synonor.Drademex.Standardize.Standardization
              */
 
             // This is the most right character that has been added to the returning patterns
-            var lastAddedWord = 0;
+            var lastAddedWord = -1;
 
             // This is the previous best match that have been added (as we need to make sure we have patterns taht are cosecutive)
             Token perviousToken = null;
