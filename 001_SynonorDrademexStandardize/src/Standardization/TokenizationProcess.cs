@@ -72,9 +72,13 @@ namespace Synonor.Drademex.Standardize.Standardization
                         pseudoTokenizationRuleGroup.Name).HasValue) continue;
                     foreach (var contributorName in pseudoTokenizationRuleGroup.ProbabilityContributors)
                     {
-                        // Matching is by exact, case-sensitive name; if no definition has that
-                        // name, null is passed on.
+                        // Matching is by exact, case-sensitive name; a contributor that no
+                        // definition has that name for is skipped.
                         var tokenDefinition = configuration.TokenDefinitions.Values.FirstOrDefault(t => t.Name.Equals(contributorName));
+                        if (tokenDefinition == null)
+                        {
+                            continue;
+                        }
 
                         var foundTokens = TokenizationProcessHelper.Tokenize(
                             lineTokenization,
