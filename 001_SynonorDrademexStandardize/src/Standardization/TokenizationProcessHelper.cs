@@ -476,8 +476,8 @@ namespace Synonor.Drademex.Standardize.Standardization
                     // Assign additional properties
                     AssignProperties(foundToken, lookup);
 
-                    // This updates the source word, not the clone that is stored.
-                    NormalizeResolver.UpdateNormalizationProperty(token, tokenLookups);
+                    // This updates the clone that is stored.
+                    NormalizeResolver.UpdateNormalizationProperty(foundToken, tokenLookups);
                     foundCandidates.Add(foundToken, lookup);
                 }
             }
