@@ -18,8 +18,8 @@ namespace Synonor.Drademex.Standardize.Standalone
 
 		public Service()
 		{
-			this.ServiceName = "DrademexStandardizeServer";
 			this.InitializeComponent();
+			this.ServiceName = "DrademexStandardizeServer";
 			this.CanStop = true;
 		}
 
@@ -35,6 +35,14 @@ namespace Synonor.Drademex.Standardize.Standalone
 			// CreateServer ends the process on failure, so RunAsync is only reached with a built
 			// server.
 			this.serverTask = this.CreateServer().RunAsync(this.tokenSource.Token);
+			this.serverTask.ContinueWith(t =>
+			{
+				this.EventLog.WriteEntry(
+					"DrademexStandardize Service server stopped: " + t.Exception.GetBaseException().Message,
+					System.Diagnostics.EventLogEntryType.Error);
+				this.ExitCode = -1;
+				Environment.Exit(-1);
+			}, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		/// <summary>
