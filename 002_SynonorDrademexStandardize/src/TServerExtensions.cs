@@ -13,9 +13,10 @@ namespace Synonor.Drademex.Standardize
             var registration = cancellationToken.Register(server.Stop);
 
             // The continuation frees the registration whether Serve ends normally, faults or is
-            // cancelled, so the returned task does not surface Serve's exception.
+            // cancelled, and the returned task surfaces Serve's exception if it faulted.
             return Task.Run(() => server.Serve(), cancellationToken)
-                .ContinueWith(_ => registration.Dispose());
+                .ContinueWith(t => { registration.Dispose(); return t.IsFaulted ? t : Task.CompletedTask; })
+                .Unwrap();
         }
     }
 }
