@@ -181,6 +181,11 @@ namespace UnitTest.Standalone
                 StringAssert.Contains(CreateServerError("localhost-ip", "9090", "50"), "IP Address is not valid");
                 StringAssert.Contains(CreateServerError("127.0.0.1", "9090", "fifty"), "Unable to convert value to integer");
                 StringAssert.Contains(CreateServerError("127.0.0.1", "9090", "1001"), "Value must be between 0-1000");
+
+                // A server on a port that is already in use fails its task.
+                WriteSettings("127.0.0.1", _port.ToString(), "50");
+                var error = Assert.ThrowsExactly<AggregateException>(() => DrademexInitialize.CreateServer().RunAsync(CancellationToken.None).Wait());
+                Assert.IsInstanceOfType<SocketException>(error.InnerException);
             }
             finally
             {

@@ -107,11 +107,15 @@ namespace UnitTest.Standardize.Configuration
             Assert.AreEqual(0, Standardize("10 Downing Street", "Manchester").GetLine("Locality").Count);
 
             CsvImportOptions options = GazetteerOptions(CsvImportMode.Append, "Greater Manchester,Manchester,,,\"M1 1AA\",");
+            // A second file for the same gazetteer is imported with the first.
+            File.WriteAllLines(Path.Combine(_csvFolder, "GBR-2.csv"), new[] { GazetteerHeader, "Greater Manchester,Salford,,,\"M5 4WT\"," });
+            options.AddFileMappings(new Dictionary<string, string> { { "GBR.csv", "GBR" }, { "GBR-2.csv", "GBR" } });
             Assert.AreEqual(0, Configurator.ValidateGazetteerCsvBulkImport(options).Count());
             Configurator.GazetteerCsvBulkImport(ImportType.CommaSeparated, options);
 
             IStandardizeResult result = Standardize("10 Downing Street", "Manchester");
             Assert.AreEqual("Manchester", result.GetLine("Locality").Single().Value);
+            Assert.AreEqual("Salford", Standardize("10 Downing Street", "Salford").GetLine("Locality").Single().Value);
             Assert.AreEqual("London", Standardize("10 Downing Street", "London").GetLine("Locality").Single().Value);
 
             Configurator.RemoveGazetteerResourceForCountry("GBR");
@@ -124,6 +128,9 @@ namespace UnitTest.Standardize.Configuration
         {
             CsvImportOptions options = GazetteerOptions(CsvImportMode.Overwrite, ",,Soho,,\"W1D 3AA\",");
             Assert.IsTrue(Configurator.ValidateGazetteerCsvBulkImport(options).Any());
+            // A row without the column that the extended header adds is reported.
+            File.WriteAllLines(Path.Combine(_csvFolder, "GBR.csv"), new[] { GazetteerHeader + ",StandardAbbreviation", "Greater London,London,,,\"SW1A 2AA\"," });
+            Assert.AreEqual(1, Configurator.ValidateGazetteerCsvBulkImport(options).Single().RowNumber);
 
             File.Delete(Path.Combine(_csvFolder, "GBR.csv"));
             CsvValidationResult missing = Configurator.ValidateGazetteerCsvBulkImport(options).Single();

@@ -115,6 +115,10 @@ namespace UnitTest.Standardize.Configuration
             updated.AddProbabilityContributor("Company");
             Configurator.UpdateLineClassificationForGlobal(updated);
             Assert.AreEqual(2, Reopen().GlobalEffectiveLineClassification["Name"].ProbabilityContributors.Count);
+            // A contributor that no token definition is named for is passed over in standardisation.
+            updated.AddProbabilityContributor("Honorific");
+            Configurator.UpdateLineClassificationForGlobal(updated);
+            Assert.AreEqual("Mr John Smith", Standardize("Mr John Smith", "10 Downing Street", "London").GetLine("Name").Single().Value);
 
             var department = new LineClassification("Department") { ClassificationType = ClassificationType.Hint };
             Configurator.AddLineClassificationForCountry(department, "GBR");

@@ -59,7 +59,10 @@ namespace UnitTest.Standardize.Formatting
         [TestMethod]
         public void FormatAStandardisedRecordByItsCountryLayout()
         {
-            IFormatResult result = Format(CreateSession(40, 6), _record);
+            FormatSession session = CreateSession(40, 6);
+            // Another engine and its session leave this session's engine and layouts alone.
+            new FormatEngine().CreateSession();
+            IFormatResult result = Format(session, _record);
 
             Assert.AreEqual("GBR", result.AppliedLayout);
             CollectionAssert.AreEqual(new[] { "Mr John Smith", "Acme Ltd", "10 Downing Street", "London", "Greater London", "SW1A 2AA" }, result.FormattedLines.ToArray());

@@ -249,15 +249,18 @@ namespace UnitTest.Standardize.Standardization
         {
             _session.AddDateTransformationRule("Birthday", "dd/MM/yyyy", "yyyy-MM-dd");
             _session.AddDateTransformationRule("Birthday", "MM/dd/yy", "dd.MM.yyyy", 20, "GB", CountryInputFormat.Iso2);
+            _session.AddDateTransformationRule("Anniversary", "d/M/y", "dd.MM.yyyy", 21);
             Assert.ThrowsExactly<StandardizeException>(() => _session.AddTransformationRule("Birthday", "^x$"));
 
             StandardizeTransaction transaction = _session.CreateTransaction();
             transaction.AddLine("10 Downing Street");
             transaction.AddLine("London");
             transaction.TransformLine("12/25/60", "Birthday");
+            transaction.TransformLine("1/7/60", "Anniversary");
             IStandardizeResult result = transaction.Process();
 
             Assert.AreEqual("25.12.1960", result.GetLine("Birthday").Single().Value);
+            Assert.AreEqual("01.07.2060", result.GetLine("Anniversary").Single().Value, "a one-letter year takes the rule's century break");
             Assert.AreEqual("1960", result.GetItem("Birthday.Year").Single().Value);
             Assert.AreEqual("Sunday", result.GetItem("Birthday.DayOfWeek").Single().Value);
             Assert.IsTrue(result.EventList.Any(e => e.TypeId == 71));
