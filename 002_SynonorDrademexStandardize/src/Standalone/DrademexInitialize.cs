@@ -13,7 +13,7 @@ namespace Synonor.Drademex.Standardize.Standalone
   public static class DrademexInitialize
   {
     private const string HostSettingName = "hostIp";
-    private const string PostSettingName = "port";
+    private const string PortSettingName = "port";
     private const string DefaultCountrySettingName = "defaultCountry";
     private const string DefaultCountryInfluenceSettingName = "defaultCountryInfluence";
 
@@ -29,7 +29,7 @@ namespace Synonor.Drademex.Standardize.Standalone
 
       // Host and port must both be present. The two country settings are optional and are passed
       // on as read, possibly null.
-      if (settings == null || settings[HostSettingName] == null || settings[PostSettingName] == null) // No Config Found
+      if (settings == null || settings[HostSettingName] == null || settings[PortSettingName] == null) // No Config Found
       {
         throw new Exception(
           "No Settings Found! The 'host' and 'port' must be supplied in ThriftServer section.");
@@ -38,13 +38,13 @@ namespace Synonor.Drademex.Standardize.Standalone
       var host = settings[HostSettingName];
       var port = 0;
       // A missing or non-numeric port leaves port at 0, which the range check below rejects.
-      int.TryParse(settings[PostSettingName], out port);
+      int.TryParse(settings[PortSettingName], out port);
 
       if (port <= 0 || port > 65535) // Port number is not in range.
       {
         throw new Exception(
           "The supplied port number is not valid, must be between 0-65535. Supplied value: " +
-          settings["port"]);
+          settings[PortSettingName]);
       }
 
       IPAddress ip = null;
