@@ -305,7 +305,7 @@ namespace Synonor.Drademex.Standardize.Model
 
                 // A row needs the six standard columns plus one per mapped extra column; shorter
                 // rows are reported as corrupted instead of causing an out-of-range read.
-                if (values.Count < 6 + additionalPropertyValueIndexMapping.Count)
+                if (values.Count < TotalColumns + additionalPropertyValueIndexMapping.Count)
                 {
                     lineValidationResult = new CsvValidationResult();
                     lineValidationResult.RowNumber = i;
