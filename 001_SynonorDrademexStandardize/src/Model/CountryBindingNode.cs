@@ -170,7 +170,7 @@ namespace Synonor.Drademex.Standardize.Model
 
             path.Reverse();
 
-            return ((CountryBindingNode[])path.ToArray().Clone());
+            return path.ToArray();
         }
 
         /// <summary>
