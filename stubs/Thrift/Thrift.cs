@@ -1,7 +1,8 @@
 // Stand-in for the old synchronous Apache Thrift C# runtime, which NuGet does not serve (its one
 // Thrift package is asynchronous, with other signatures). Written from the calls of the generated
-// code and the server in 002_SynonorDrademexStandardize: the types and members they call, the
-// binary protocol on the wire, socket transports over .NET's own sockets and a threaded server.
+// code and the server in Synonor.Drademex.Standardize.Standalone: the types and members they
+// call, the binary protocol on the wire, socket transports over .NET's own sockets and a threaded
+// server.
 using System;
 
 namespace Thrift
