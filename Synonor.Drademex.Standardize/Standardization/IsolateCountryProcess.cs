@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
@@ -55,14 +54,13 @@ namespace Synonor.Drademex.Standardize.Standardization
                 // The token with the highest word position is taken, so the name nearest the end
                 // of the line wins.
                 chosenToken = tokens.LastOrDefault();
-                string tokenContent = chosenToken.Content;
 
-                // Only the right-most occurrence of the token text that stands as whole words is
-                // removed, so other occurrences and other words are left intact.
-                int tokenIndex = FindTokenIndex(countryLineContent, tokenContent);
-                string newLineContent = tokenIndex >= 0 ? countryLineContent.Remove(tokenIndex, tokenContent.Length) : countryLineContent;
+                // Only the chosen token's words are removed, by their position in the line, so
+                // other occurrences of its text and other words are left intact.
+                var countryLineNode = new LineClassificationNode { LineContent = countryLineContent };
+                countryLineNode.RemoveContent(chosenToken.WordPosition - 1, chosenToken.WordPosition + chosenToken.Length - 2);
                 // Removing the name can leave separators at the line's ends, which this trims.
-                newLineContent = TokenizationHelper.TrimWordSeperator(newLineContent);
+                string newLineContent = TokenizationHelper.TrimWordSeperator(countryLineNode.LineContent);
                 workInProgress.SetLineContent(countryLine.Value, newLineContent);
 
                 chosenToken.Name = "Country";
@@ -75,24 +73,6 @@ namespace Synonor.Drademex.Standardize.Standardization
             _logHelper.AppendLine(chosenToken);
 
             return workInProgress;
-        }
-
-        private static int FindTokenIndex(string line, string content)
-        {
-            int found = -1;
-            int last = -1;
-            for (int i = line.IndexOf(content, StringComparison.Ordinal); i >= 0; i = line.IndexOf(content, i + 1, StringComparison.Ordinal))
-            {
-                last = i;
-                int end = i + content.Length;
-                bool startsWord = i == 0 || !char.IsLetterOrDigit(line[i - 1]);
-                bool endsWord = end == line.Length || !char.IsLetterOrDigit(line[end]);
-                if (startsWord && endsWord)
-                {
-                    found = i;
-                }
-            }
-            return found >= 0 ? found : last;
         }
 
         internal override void PostExecute(INonContextResource nonContextResource, Model.IConfiguration configuration, IStandardizeTransactionInput transactionInput, IStandardizeWorkInProgress workInProgress)
