@@ -1942,9 +1942,6 @@ namespace Synonor.Drademex.Standardize.Model
             // it through the field.
             fieldInfo.SetValue(this, manipulationContainer);
 
-            // Flag for exclusion
-            bool excludeFlag = false;
-
             // Tracking New Execution Order
             List<int> excludedOrders = new List<int>();
 
@@ -1955,7 +1952,6 @@ namespace Synonor.Drademex.Standardize.Model
                 // remembered for the renumbering below.
                 if (excludedKeys != null && Array.Exists(excludedKeys, element => element == parentManipulation.Key))
                 {
-                    excludeFlag = true;
                     excludedOrders.Add(parentManipulation.ExecutionOrder);
                     continue;
                 }
@@ -1975,8 +1971,7 @@ namespace Synonor.Drademex.Standardize.Model
                 // This closes the gap left by an exclusion. For example, parent orders 1, 2, 3, 4
                 // with the rule at 2 excluded give copies at 1, 3, 4, which become 1, 2, 3. Rules
                 // below the excluded order keep their numbers.
-                if (excludeFlag)
-                { entry.Value.ExecutionOrder -= excludedOrders.Count(order => order < entry.Value.ExecutionOrder); }
+                entry.Value.ExecutionOrder -= excludedOrders.Count(order => order < entry.Value.ExecutionOrder);
             }
         }
 
@@ -2021,9 +2016,6 @@ namespace Synonor.Drademex.Standardize.Model
             // level.
             fieldInfo.SetValue(this, transformationContainer);
 
-            // Flag for exclusion
-            bool excludeFlag = false;
-
             // Tracking New Execution Order
             List<int> excludedOrders = new List<int>();
 
@@ -2034,7 +2026,6 @@ namespace Synonor.Drademex.Standardize.Model
                 // moves down by the number of excluded rules before it.
                 if (excludedKeys != null && Array.Exists(excludedKeys, element => element == parentTransformation.Key))
                 {
-                    excludeFlag = true;
                     excludedOrders.Add(parentTransformation.ExecutionOrder);
                     continue;
                 }
@@ -2052,8 +2043,7 @@ namespace Synonor.Drademex.Standardize.Model
             foreach (KeyValuePair<string, Transformation> entry in transformationContainer.Transformations)
             {
                 // Example: orders 1, 2, 3 with 1 excluded become 1, 2 for the remaining two rules.
-                if (excludeFlag)
-                { entry.Value.ExecutionOrder -= excludedOrders.Count(order => order < entry.Value.ExecutionOrder); }
+                entry.Value.ExecutionOrder -= excludedOrders.Count(order => order < entry.Value.ExecutionOrder);
             }
         }
 
