@@ -103,15 +103,17 @@ namespace Synonor.Drademex.Standardize.Dal
                 RestoreFilesWithExtension(FileExtensionForDelete);
                 RestoreFoldersWithExtension(FolderExtensionForDelete);
                 DeleteFilesWithExtension(FileExtensionForUpsert);
+                foreach (KeyValuePair<string, string> folder in Enumerable.Reverse(_renamedFolders))
+                {
+                    // Renames are undone last first, by moving each destination back to its
+                    // source, so a folder renamed twice goes back through each of its names.
+                    Directory.Move(folder.Value, folder.Key);
+                }
                 foreach (string folder in _newFolders)
                 {
-                    // Folders created in this transaction are deleted with all their contents.
+                    // Folders created in this transaction are deleted with all their contents,
+                    // once the renames are undone and they stand at their created paths again.
                     Directory.Delete(folder, true);
-                }
-                foreach (KeyValuePair<string, string> folder in _renamedFolders)
-                {
-                    // Renames are undone by moving each destination back to its source.
-                    Directory.Move(folder.Value, folder.Key);
                 }
                 _log.Debug("Rollback success.");
             }
@@ -268,9 +270,9 @@ namespace Synonor.Drademex.Standardize.Dal
             List<string> files = new List<string>();
             foreach (FileInfo fileInfo in GetFiles(_path, "*" + fileExtension))
             {
-                // Replace removes every occurrence of the suffix, so a path that holds the suffix
-                // elsewhere is also changed.
-                string restoredFullName = fileInfo.FullName.Replace(fileExtension, string.Empty);
+                // Only the trailing suffix is removed; a folder in the path that holds the suffix
+                // keeps it until the folders are restored.
+                string restoredFullName = fileInfo.FullName.Remove(fileInfo.FullName.Length - fileExtension.Length);
                 fileInfo.MoveTo(restoredFullName);
                 files.Add(restoredFullName);
             }
@@ -284,9 +286,11 @@ namespace Synonor.Drademex.Standardize.Dal
         private void RestoreFoldersWithExtension(string folderExtension)
         {
             DirectoryInfo root = new DirectoryInfo(_path);
-            foreach (DirectoryInfo subFolder in root.GetDirectories("*" + folderExtension, SearchOption.AllDirectories))
+            // Nested folders are restored before the folders that hold them, whose paths they
+            // were listed under.
+            foreach (DirectoryInfo subFolder in Enumerable.Reverse(root.GetDirectories("*" + folderExtension, SearchOption.AllDirectories)))
             {
-                string restoredFullName = subFolder.FullName.Replace(folderExtension, string.Empty);
+                string restoredFullName = subFolder.FullName.Remove(subFolder.FullName.Length - folderExtension.Length);
                 subFolder.MoveTo(restoredFullName);
             }
         }
@@ -311,7 +315,9 @@ namespace Synonor.Drademex.Standardize.Dal
         private void DeleteFoldersWithExtension(string fileExtension)
         {
             DirectoryInfo root = new DirectoryInfo(_path);
-            foreach (DirectoryInfo subFolder in root.GetDirectories("*" + fileExtension, SearchOption.AllDirectories))
+            // Nested folders are deleted before the folders that hold them, which would take them
+            // along first.
+            foreach (DirectoryInfo subFolder in Enumerable.Reverse(root.GetDirectories("*" + fileExtension, SearchOption.AllDirectories)))
             {
                 Directory.Delete(subFolder.FullName, true);
             }

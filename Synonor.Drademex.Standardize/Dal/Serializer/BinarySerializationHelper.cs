@@ -371,7 +371,11 @@ namespace Synonor.Drademex.Standardize.Dal.Serializer {
             string filePath = _fileResolver.ConstructGazetteerLookupPathForCountry(countryName);
 
             if (File.Exists(filePath)) {
-                File.Delete(filePath);
+                if (this._transaction == null) {
+                    File.Delete(filePath);
+                } else {
+                    FileTransaction.DeleteFile(filePath);
+                }
             }
         }
 
