@@ -6,7 +6,7 @@ using Synonor.Drademex.Standardize.Dal;
 namespace Synonor.Drademex.Standardize.Model
 {
     /// <summary>
-    /// Caches country-spotting lookups from the data provider. Most members take the same lock, so
+    /// Caches country-spotting lookups from the data provider. Every member takes the same lock, so
     /// the cache is loaded once and searched safely from several threads.
     /// </summary>
     public class CountrySpottingLookupResourceLoader : ILookupResourceLoader<CountryTokenLookup>
@@ -128,16 +128,18 @@ namespace Synonor.Drademex.Standardize.Model
         /// </summary>
         public bool IsLookupsExist(string lookupTokenName)
         {
-            if (_lookupTokens == null)
+            // The load and the read take the lock, as RemoveLookups does, so a removal is not
+            // undone by a second load nor made while the dictionary is read.
+            lock (_lockObject)
             {
-                lock (_lockObject)
+                if (_lookupTokens == null)
                 {
                     _lookupTokens = _provider.LoadCountrySpottingLookups();
                 }
-            }
 
-            IEnumerable<CountryTokenLookup> result;
-            return (_lookupTokens.TryGetValue(lookupTokenName, out result) && result.Any());
+                IEnumerable<CountryTokenLookup> result;
+                return (_lookupTokens.TryGetValue(lookupTokenName, out result) && result.Any());
+            }
         }
     }
 }

@@ -53,20 +53,19 @@ namespace Synonor.Drademex.Standardize.Model
 
         public bool IsLookupsExist(string lookupTokenName)
         {
-            if (this._lookupTokens == null)
+            // The null check is done inside the lock, so only one thread loads the data.
+            lock (this._lockObject)
             {
-                // The null check is done outside the lock, so two threads can both load the data.
-                // The later load replaces the earlier one.
-                lock (this._lockObject)
+                if (this._lookupTokens == null)
                 {
                     this._lookupTokens = this._provider.LoadTokenLookupsForCountry(this._countryName);
                 }
-            }
 
-            IEnumerable<TokenLookup> enumerable;
-            // True only when the list exists and holds at least one item. A null entry would throw
-            // at Any().
-            return this._lookupTokens.TryGetValue(lookupTokenName, out enumerable) && enumerable.Any();
+                IEnumerable<TokenLookup> enumerable;
+                // True only when the list exists and holds at least one item. A null entry would
+                // throw at Any().
+                return this._lookupTokens.TryGetValue(lookupTokenName, out enumerable) && enumerable.Any();
+            }
         }
 
         public IDictionary<string, IEnumerable<TokenLookup>> LoadLookupDictionary(string lookupTokenName)

@@ -56,17 +56,17 @@ namespace Synonor.Drademex.Standardize.Model
 
         public bool IsLookupsExist(string lookupTokenName)
         {
-            if (this._lookupTokens == null)
+            lock (this._lockObject)
             {
-                lock (this._lockObject)
+                if (this._lookupTokens == null)
                 {
                     this._lookupTokens = this._provider.LoadTokenLookupsForGlobal();
                 }
-            }
 
-            IEnumerable<TokenLookup> enumerable;
-            // True only when the list exists and holds at least one item.
-            return this._lookupTokens.TryGetValue(lookupTokenName, out enumerable) && enumerable.Any();
+                IEnumerable<TokenLookup> enumerable;
+                // True only when the list exists and holds at least one item.
+                return this._lookupTokens.TryGetValue(lookupTokenName, out enumerable) && enumerable.Any();
+            }
         }
 
         public IDictionary<string, IEnumerable<TokenLookup>> LoadLookupDictionary(string lookupTokenName)

@@ -88,20 +88,19 @@ namespace Synonor.Drademex.Standardize.Model
         /// <returns><c>true</c> if lookups exist; otherwise, <c>false</c>.</returns>
         public bool IsLookupsExist(string lookupTokenName)
         {
-            // This check is outside the lock, so two threads can both see null and each load the
-            // language, one after the other.
-            if(this._lookupTokens == null)
-            { 
-                lock(this._lockObject)
-                {
+            // This check is inside the lock, so only one thread loads the language.
+            lock(this._lockObject)
+            {
+                if(this._lookupTokens == null)
+                { 
                     this._lookupTokens = _provider.LoadTokenLookupsForLanguage(_languageName);
                 }
-            }
-            
-            var isLookupsExist = this._lookupTokens.TryGetValue(lookupTokenName, out var lookups);
 
-            // A name mapped to an empty list counts as not existing; a null list here would throw.
-            return isLookupsExist && lookups.Any();
+                var isLookupsExist = this._lookupTokens.TryGetValue(lookupTokenName, out var lookups);
+
+                // A name mapped to an empty list counts as not existing; a null list here would throw.
+                return isLookupsExist && lookups.Any();
+            }
         }
 
         public IDictionary<string, IEnumerable<TokenLookup>> LoadLookupDictionary(string lookupTokenName)
