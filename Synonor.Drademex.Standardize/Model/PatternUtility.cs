@@ -85,7 +85,9 @@ namespace Synonor.Drademex.Standardize.Model
                 {
                     if (item is PatternOperator)
                     {
-                        builder.Append(item.PatternValue);
+                        // The ANY operator matches one alphanumeric character, as an item named
+                        // "ANY" does below, not the line separator that its "." would also match.
+                        builder.Append(item.Name.Equals(PatternOperator.AnyPatternName) ? PatternOperator.AnyRegexPattern : item.PatternValue);
                     }
                     else
                     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Synonor.Drademex.Standardize;
 using Synonor.Drademex.Standardize.Configuration;
@@ -40,6 +41,12 @@ namespace UnitTest.Standardize.Configuration
             Assert.AreEqual(0, Reopen().GetEffectiveGenericManipulationContainerForCountry("GBR").Manipulations.Count);
 
             Assert.ThrowsExactly<ValidationException>(() => Configurator.AddGenericManipulationForGlobal(new Manipulation(new[] { new PatternLine(Token("Surname", "S", "g1")) }, new[] { new PatternLine(Token("Surname", "S", "g1")) }, "Not a contributor", 1)));
+
+            // The ANY operator stands for a token of the line, not for the break to the next line.
+            PatternToken type = Token("StreetType", "T", "g1");
+            var anyAfterType = new Manipulation(new[] { new PatternLine(type, PatternOperator.AnyOperator) }, new[] { new PatternLine(type) }, "Type and any token", 1);
+            Assert.IsTrue(Regex.IsMatch("TN", "^" + anyAfterType.MatchPattern + "$"));
+            Assert.IsFalse(Regex.IsMatch("T,", "^" + anyAfterType.MatchPattern + "$"));
         }
 
         [TestMethod]
