@@ -532,6 +532,9 @@ namespace Synonor.Drademex.Standardize.Standardization
 
         private void AddOrUpdateToken(IList<GazetteerNode> foundTokens, LineClassification gazetteerClassification, LineClassificationNode lineNode, _Token token, GazetteerLookup gazetteerToken)
         {
+            // Each lookup that the input token matches gets its own copy, so the spelling of one
+            // lookup does not overwrite another's.
+            token = (_Token)token.Clone();
             token.Name = gazetteerClassification.Name;
             token.NormalizationProperty.LookupStandardSpelling = gazetteerToken.Value;
             token.NormalizationProperty.StandardSpelling = gazetteerToken.Value;

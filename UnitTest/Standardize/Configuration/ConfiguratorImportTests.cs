@@ -106,7 +106,7 @@ namespace UnitTest.Standardize.Configuration
             Assert.IsTrue(Configurator.IsGazetteerResourceExistForCountry("GBR"));
             Assert.AreEqual(0, Standardize("10 Downing Street", "Manchester").GetLine("Locality").Count);
 
-            CsvImportOptions options = GazetteerOptions(CsvImportMode.Append, "Greater Manchester,Manchester,,,\"M1 1AA\",");
+            CsvImportOptions options = GazetteerOptions(CsvImportMode.Append, "Greater Manchester,Manchester,,,\"M1 1AA\",", "Surrey,Kingston,,,\"KT1 1AA\",London");
             // A second file for the same gazetteer is imported with the first.
             File.WriteAllLines(Path.Combine(_csvFolder, "GBR-2.csv"), new[] { GazetteerHeader, "Greater Manchester,Salford,,,\"M5 4WT\"," });
             options.AddFileMappings(new Dictionary<string, string> { { "GBR.csv", "GBR" }, { "GBR-2.csv", "GBR" } });
@@ -117,6 +117,10 @@ namespace UnitTest.Standardize.Configuration
             Assert.AreEqual("Manchester", result.GetLine("Locality").Single().Value);
             Assert.AreEqual("Salford", Standardize("10 Downing Street", "Salford").GetLine("Locality").Single().Value);
             Assert.AreEqual("London", Standardize("10 Downing Street", "London").GetLine("Locality").Single().Value);
+            // London is also the alias of another locality, and keeps its own spelling.
+            IStandardizeResult london = Standardize("10 Downing Street", "London");
+            london.Normalize("Locality", NormalizationOperation.StandardSpelling);
+            Assert.AreEqual("London", london.GetLine("Locality").Single().Value);
 
             Configurator.RemoveGazetteerResourceForCountry("GBR");
             Assert.IsFalse(Reopen().IsGazetteerResourceExistForCountry("GBR"));
