@@ -305,7 +305,7 @@ namespace UnitTest.Standardize.Configuration
         }
 
         [TestMethod]
-        [ExpectedException(typeof(InvalidOperationException))]
+        [ExpectedException(typeof(ValidationException))]
         public void UpdateNameManipulationForCountry_ManipulationValueNotContainedIn_ThrowsConfigurationException_IsSuccessful()
         {
             //Arrange
@@ -316,12 +316,13 @@ namespace UnitTest.Standardize.Configuration
             configurator.GlobalConfiguration.PatternDefinitionContainer.PatternDefinitions["Name"]
                 .AddPatternContributor("PATTERN");
             string countryName = "USA";
-            // The act step below calls the global update, not the country one, even though the
-            // rule was planted in the country configuration.
+            // Planted as in the healthy country update test; the updated manipulation then
+            // matches an item that is not a contributor.
             configurator.GetCountryConfiguration(countryName).AddNameManipulationRule(manipulation);
+            manipulation.AddMatchLine(new PatternLine(new PatternToken("VALUE", "V")));
 
             //Act
-            configurator.UpdateNameManipulationForGlobal(manipulation);
+            configurator.UpdateNameManipulationForCountry(manipulation, countryName);
         }
         #endregion
 
