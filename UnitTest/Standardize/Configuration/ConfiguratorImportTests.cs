@@ -116,9 +116,9 @@ namespace UnitTest.Standardize.Configuration
             IStandardizeResult result = Standardize("10 Downing Street", "Manchester");
             Assert.AreEqual("Manchester", result.GetLine("Locality").Single().Value);
             Assert.AreEqual("Salford", Standardize("10 Downing Street", "Salford").GetLine("Locality").Single().Value);
-            Assert.AreEqual("London", Standardize("10 Downing Street", "London").GetLine("Locality").Single().Value);
-            // London is also the alias of another locality, and keeps its own spelling.
             IStandardizeResult london = Standardize("10 Downing Street", "London");
+            Assert.AreEqual("London", london.GetLine("Locality").Single().Value);
+            // London is also the alias of another locality, and keeps its own spelling.
             london.Normalize("Locality", NormalizationOperation.StandardSpelling);
             Assert.AreEqual("London", london.GetLine("Locality").Single().Value);
 
